@@ -1,0 +1,7 @@
+namespace Asfalis.Model
+{
+    public class OnMemoryWriterResult
+    {
+        public string OutputEnfPath { get; set; }
+    }
+}

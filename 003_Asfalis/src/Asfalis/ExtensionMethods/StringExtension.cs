@@ -1,0 +1,7 @@
+namespace Asfalis.Model
+{
+    public static class Extension
+    {
+        public const string Enf = "enf";
+    }
+}
