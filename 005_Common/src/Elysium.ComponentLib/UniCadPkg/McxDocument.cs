@@ -204,13 +204,13 @@ namespace Elysium.ComponentLib
                 string defaultConfigurationName = componentElem.GetAttribute("DefaultConfigurationName");
                 string type = componentElem.GetAttribute("Type");
 
-                string translationMode = componentElem.GetAttribute("TranslationMode");
+                string translationMode = componentElem.HasAttribute("TranslationMode") ? componentElem.GetAttribute("TranslationMode") : null;
 
                 Component component = new Component(name, type, systemName, sourceCadFileName, configA, configB, defaultConfigurationName, translationMode);
                 if (outputDirectory != null)
                 {
                     var targetRelativePath = componentElem.GetAttribute("TargetRelativePath");
-                    if (targetRelativePath != null)
+                    if (!string.IsNullOrEmpty(targetRelativePath))
                     {
                         if (targetRelativePath.StartsWith(".\\"))
                         {
