@@ -186,12 +186,12 @@ namespace InstallerHelper
             }
             finally
             {
-                if (shortcut != null)
+                if (shortcut != null && Marshal.IsComObject(shortcut))
                 {
                     Marshal.FinalReleaseComObject(shortcut);
                 }
 
-                if (wsh != null)
+                if (wsh != null && Marshal.IsComObject(wsh))
                 {
                     Marshal.FinalReleaseComObject(wsh);
                 }
@@ -291,7 +291,7 @@ namespace InstallerHelper
                         out var originalEnvFilePath);
 
                     var instRootPath = Path.GetFullPath(Path.Combine(cadInstallPath, @"..\\.."));
-                    var instSubdir = Path.GetDirectoryName(instRootPath)
+                    var instSubdir = Path.GetFileName(instRootPath)
                         .Equals("intel_a", StringComparison.InvariantCultureIgnoreCase)
                         ? "intel_a"
                         : "win_b64";
