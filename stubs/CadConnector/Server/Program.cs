@@ -1,11 +1,10 @@
 // Stand-in for the CAD system running the CadConnector plug-in: publishes CadConnectorInterface at
 // ipc://CadConnectorPort<NX|CatiaV5>/CadConnectorInterface and prints each file it is asked to load.
-// Usage: CadConnectorServer.exe [NX|CatiaV5]   (runs until stopped)
+// Usage: CadConnectorServer.exe [NX|CatiaV5]   (runs until Enter is pressed or its input ends)
 using System;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
-using System.Threading;
 
 namespace CadConnector
 {
@@ -24,10 +23,12 @@ namespace CadConnector
         static void Main(string[] args)
         {
             string cad = args.Length > 0 ? args[0] : "NX";
-            ChannelServices.RegisterChannel(new IpcServerChannel("CadConnectorPort" + cad), false);
+            var channel = new IpcServerChannel("CadConnectorPort" + cad);
+            ChannelServices.RegisterChannel(channel, false);
             RemotingServices.Marshal(new CadConnectorServer(), "CadConnectorInterface", typeof(CadConnectorInterface));
             Console.WriteLine("CadConnector " + cad + " ready");
-            Thread.Sleep(Timeout.Infinite);
+            Console.ReadLine();
+            ChannelServices.UnregisterChannel(channel);
         }
     }
 }
