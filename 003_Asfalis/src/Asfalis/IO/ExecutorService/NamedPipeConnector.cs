@@ -49,7 +49,7 @@ namespace Asfalis.Model.ExecutorService
                 pipe.Connect(_connectionTimeoutMil);
                 sd.Write(request);
                 sd.Flush();
-                pipe.WaitForPipeDrain();
+                try { pipe.WaitForPipeDrain(); } catch (PlatformNotSupportedException) { } // not on Unix sockets (Mono): the written request stays readable after Close
                 if (sync)
                 {
                     var sr = new StreamReader(pipe);
