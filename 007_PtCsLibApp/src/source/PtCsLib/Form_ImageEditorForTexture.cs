@@ -1207,11 +1207,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						continue;
 					}
 
-					Image targetImage = null;
-					using (var image = Image.FromFile(imageName))
-					{
-						targetImage = new Bitmap(image);
-					}
+					// ファイルを掴まないようメモリから読む（コピーした Bitmap は libgdiplus では反転されない）
+					Image targetImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(imageName)));
 
 					using (targetImage)
 					{
