@@ -381,7 +381,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			// toolStripButton_Setting
 			// 
 			this.toolStripButton_Setting.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
-			this.toolStripButton_Setting.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Image;
 			this.toolStripButton_Setting.Image = global::Jp.Co.Elysium.InfiPoints.PtCsLib.Properties.Resources.btn_edit_color_setting;
 			this.toolStripButton_Setting.Name = "toolStripButton_Setting";
 			this.toolStripButton_Setting.Click += new System.EventHandler(this.toolStripButton_Setting_Click);
