@@ -13,8 +13,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 	/// </summary>
 	public class Form_ImageEditor : Form
 	{
-		#region 定数
-
 		/// <summary>
 		/// サムネイルの幅
 		/// </summary>
@@ -37,10 +35,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			public const string EditAppPathKey = "EditAppPath";
 			public const string EditAppArgsKey = "EditAppArgs";
 		}
-
-		#endregion 定数
-
-		#region プロパティ
 
 		/// <summary>
 		/// 画像が格納されているフォルダパス
@@ -71,10 +65,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 		/// 『OK』ボタンを押したかどうかのフラグ
 		/// </summary>
 		private bool ExitOK { get; set; }
-
-		#endregion プロパティ
-
-		#region イベント
 
 		public Form_ImageEditor()
 		{
@@ -144,10 +134,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 			return !string.IsNullOrEmpty(ImageDirectory) && Directory.Exists(ImageDirectory);
 		}
-
-		#endregion イベント
-
-		#region ウィンドウ操作
 
 		/// <summary>
 		/// サムネイルを作成する（白地に縦横比を保って中央に描く）
@@ -242,10 +228,6 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			toolStripButton_LaunchEditor.Enabled = existsSelectedImage;
 		}
 
-		#endregion ウィンドウ操作
-
-		#region ボタンイベント
-
 		private void button_OK_Click(object sender, EventArgs e)
 		{
 			ExitOK = true;
@@ -299,119 +281,72 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			Environment.ExitCode = isExitOK ? 0 : 100;
 		}
 
-		#endregion ボタンイベント
-
-		#region 制定フォーム作成メソッド
-
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			this.button_OK = new System.Windows.Forms.Button();
-			this.button_Cancel = new System.Windows.Forms.Button();
-			this.listView_Image = new System.Windows.Forms.ListView();
-			this.imageList_Image = new System.Windows.Forms.ImageList(this.components);
-			this.toolStrip_ImageEdit = new System.Windows.Forms.ToolStrip();
-			this.toolStripButton_LaunchViewer = new System.Windows.Forms.ToolStripButton();
-			this.toolStripButton_LaunchEditor = new System.Windows.Forms.ToolStripButton();
-			this.toolStripButton_Setting = new System.Windows.Forms.ToolStripButton();
+			this.button_OK = new Button();
+			this.button_Cancel = new Button();
+			this.listView_Image = new ListView();
+			this.imageList_Image = new ImageList(this.components);
+			this.toolStrip_ImageEdit = new ToolStrip();
+			this.toolStripButton_LaunchViewer = new ToolStripButton();
+			this.toolStripButton_LaunchEditor = new ToolStripButton();
+			this.toolStripButton_Setting = new ToolStripButton();
 			this.toolStrip_ImageEdit.SuspendLayout();
 			this.SuspendLayout();
-			// 
-			// button_OK
-			// 
-			this.button_OK.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button_OK.Location = new System.Drawing.Point(666, 496);
-			this.button_OK.Name = "button_OK";
-			this.button_OK.Size = new System.Drawing.Size(75, 23);
-			this.button_OK.TabIndex = 0;
-			this.button_OK.Click += new System.EventHandler(this.button_OK_Click);
-			// 
-			// button_Cancel
-			// 
-			this.button_Cancel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-			this.button_Cancel.Location = new System.Drawing.Point(747, 496);
-			this.button_Cancel.Name = "button_Cancel";
-			this.button_Cancel.Size = new System.Drawing.Size(75, 23);
-			this.button_Cancel.TabIndex = 1;
-			this.button_Cancel.Click += new System.EventHandler(this.button_Cancel_Click);
-			// 
-			// listView_Image
-			// 
-			this.listView_Image.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
-			| System.Windows.Forms.AnchorStyles.Left)
-			| System.Windows.Forms.AnchorStyles.Right)));
+			this.button_OK.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			this.button_OK.Location = new Point(666, 496);
+			this.button_OK.Size = new Size(75, 23);
+			this.button_OK.Click += new EventHandler(this.button_OK_Click);
+			this.button_Cancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+			this.button_Cancel.Location = new Point(747, 496);
+			this.button_Cancel.Size = new Size(75, 23);
+			this.button_Cancel.Click += new EventHandler(this.button_Cancel_Click);
+			this.listView_Image.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			this.listView_Image.HideSelection = false;
 			this.listView_Image.LargeImageList = this.imageList_Image;
-			this.listView_Image.Location = new System.Drawing.Point(12, 51);
-			this.listView_Image.Name = "listView_Image";
-			this.listView_Image.Size = new System.Drawing.Size(810, 439);
-			this.listView_Image.TabIndex = 2;
-			this.listView_Image.ItemActivate += new System.EventHandler(this.toolStripButton_LaunchViewer_Click);
-			this.listView_Image.SelectedIndexChanged += new System.EventHandler(this.listView_Image_SelectedIndexChanged);
-			// 
-			// imageList_Image
-			// 
-			this.imageList_Image.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
-			// 
-			// toolStrip_ImageEdit
-			// 
+			this.listView_Image.Location = new Point(12, 51);
+			this.listView_Image.Size = new Size(810, 439);
+			this.listView_Image.ItemActivate += new EventHandler(this.toolStripButton_LaunchViewer_Click);
+			this.listView_Image.SelectedIndexChanged += new EventHandler(this.listView_Image_SelectedIndexChanged);
+			this.imageList_Image.ColorDepth = ColorDepth.Depth32Bit;
 			this.toolStrip_ImageEdit.AutoSize = false;
-			this.toolStrip_ImageEdit.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
-			this.toolStrip_ImageEdit.ImageScalingSize = new System.Drawing.Size(24, 24);
-			this.toolStrip_ImageEdit.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+			this.toolStrip_ImageEdit.GripStyle = ToolStripGripStyle.Hidden;
+			this.toolStrip_ImageEdit.ImageScalingSize = new Size(24, 24);
+			this.toolStrip_ImageEdit.Items.AddRange(new ToolStripItem[] {
 			this.toolStripButton_LaunchViewer,
 			this.toolStripButton_LaunchEditor,
 			this.toolStripButton_Setting});
-			this.toolStrip_ImageEdit.Name = "toolStrip_ImageEdit";
-			this.toolStrip_ImageEdit.Size = new System.Drawing.Size(834, 48);
-			this.toolStrip_ImageEdit.TabIndex = 3;
-			// 
-			// toolStripButton_LaunchViewer
-			// 
-			this.toolStripButton_LaunchViewer.Image = global::Jp.Co.Elysium.InfiPoints.PtCsLib.Properties.Resources.btn_edit_color_viewer;
-			this.toolStripButton_LaunchViewer.Name = "toolStripButton_LaunchViewer";
-			this.toolStripButton_LaunchViewer.Click += new System.EventHandler(this.toolStripButton_LaunchViewer_Click);
-			// 
-			// toolStripButton_LaunchEditor
-			// 
-			this.toolStripButton_LaunchEditor.Image = global::Jp.Co.Elysium.InfiPoints.PtCsLib.Properties.Resources.btn_edit_color_editor;
-			this.toolStripButton_LaunchEditor.Name = "toolStripButton_LaunchEditor";
-			this.toolStripButton_LaunchEditor.Click += new System.EventHandler(this.toolStripButton_LaunchEditor_Click);
-			// 
-			// toolStripButton_Setting
-			// 
-			this.toolStripButton_Setting.Alignment = System.Windows.Forms.ToolStripItemAlignment.Right;
-			this.toolStripButton_Setting.Image = global::Jp.Co.Elysium.InfiPoints.PtCsLib.Properties.Resources.btn_edit_color_setting;
-			this.toolStripButton_Setting.Name = "toolStripButton_Setting";
-			this.toolStripButton_Setting.Click += new System.EventHandler(this.toolStripButton_Setting_Click);
-			// 
-			// Form_ImageEditor
-			// 
-			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
-			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.ClientSize = new System.Drawing.Size(834, 531);
+			this.toolStrip_ImageEdit.Size = new Size(834, 48);
+			this.toolStripButton_LaunchViewer.Image = Properties.Resources.btn_edit_color_viewer;
+			this.toolStripButton_LaunchViewer.Click += new EventHandler(this.toolStripButton_LaunchViewer_Click);
+			this.toolStripButton_LaunchEditor.Image = Properties.Resources.btn_edit_color_editor;
+			this.toolStripButton_LaunchEditor.Click += new EventHandler(this.toolStripButton_LaunchEditor_Click);
+			this.toolStripButton_Setting.Alignment = ToolStripItemAlignment.Right;
+			this.toolStripButton_Setting.Image = Properties.Resources.btn_edit_color_setting;
+			this.toolStripButton_Setting.Click += new EventHandler(this.toolStripButton_Setting_Click);
+			this.AutoScaleDimensions = new SizeF(6F, 12F);
+			this.AutoScaleMode = AutoScaleMode.Font;
+			this.ClientSize = new Size(834, 531);
 			this.Controls.Add(this.listView_Image);
 			this.Controls.Add(this.toolStrip_ImageEdit);
 			this.Controls.Add(this.button_Cancel);
 			this.Controls.Add(this.button_OK);
-			this.MinimumSize = new System.Drawing.Size(300, 200);
-			this.Name = "Form_ImageEditor";
-			this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form_ImageEditor_FormClosing);
+			this.MinimumSize = new Size(300, 200);
+						this.FormClosing += new FormClosingEventHandler(this.Form_ImageEditor_FormClosing);
 			this.toolStrip_ImageEdit.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
 
 		private System.ComponentModel.IContainer components = null;
-		private System.Windows.Forms.Button button_OK;
-		private System.Windows.Forms.Button button_Cancel;
-		private System.Windows.Forms.ListView listView_Image;
-		private System.Windows.Forms.ImageList imageList_Image;
-		private System.Windows.Forms.ToolStrip toolStrip_ImageEdit;
-		private System.Windows.Forms.ToolStripButton toolStripButton_LaunchViewer;
-		private System.Windows.Forms.ToolStripButton toolStripButton_LaunchEditor;
-		private System.Windows.Forms.ToolStripButton toolStripButton_Setting;
-
-		#endregion 制定フォーム作成メソッド
+		private Button button_OK;
+		private Button button_Cancel;
+		private ListView listView_Image;
+		private ImageList imageList_Image;
+		private ToolStrip toolStrip_ImageEdit;
+		private ToolStripButton toolStripButton_LaunchViewer;
+		private ToolStripButton toolStripButton_LaunchEditor;
+		private ToolStripButton toolStripButton_Setting;
 
 		protected override void Dispose(bool disposing)
 		{
