@@ -221,5 +221,23 @@ namespace Elysium.AsfalisProc.Model
         [CommandLineParameter(Command = "WaitConversion")]
         public bool WaitConversion { get; set; }
 
+        /// <summary>
+        /// シナリオの表示名 (/Command:RunScenarioで使用)
+        /// </summary>
+        [CommandLineParameter(Command = "ScenarioLabel")]
+        public string ScenarioLabel { get; set; }
+
+        /// <summary>
+        /// 終了させるJobSchedulerの呼び出し元プロセスID (/Command:Exitで使用)
+        /// </summary>
+        [CommandLineParameter(Command = "ParentProcessId")]
+        public string ParentProcessId { get; set; }
+
+        /// <summary>
+        /// 設定画面の表示モード (/Command:PreferenceSUで使用)
+        /// </summary>
+        [CommandLineParameter(Command = "User")]
+        public int User { get; set; }
+
     }
 }

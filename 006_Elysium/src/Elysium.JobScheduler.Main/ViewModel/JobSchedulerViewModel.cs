@@ -7,6 +7,7 @@ using System.Windows;
 using System.Windows.Threading;
 using CmdLine;
 using Asfalis.Model;
+using AsfalisConfigSetting = Asfalis.Model.AsfalisConfigSetting;
 using Elysium.ApplicationBase;
 using System.Collections.Generic;
 using Elysium.AsfalisLite;
