@@ -1,5 +1,5 @@
 // Stand-in for the application base library's tracking log (Elysium.ApplicationBase.Model.Tracking) and its
-// resources; only the members 006 JobScheduler calls. Each tracking writes the log file <folder>/<name>.log.
+// resources; only the members 006 JobScheduler calls. Each tracking appends to the log file <folder>/<name>.log.
 using System;
 using System.IO;
 
@@ -7,11 +7,12 @@ namespace Elysium.ApplicationBase.Model
 {
     public class Tracking : IDisposable
     {
-        private readonly StreamWriter _writer;
+        private static readonly object _lock = new object();
+        private readonly string _path;
 
         private Tracking(string path)
         {
-            _writer = new StreamWriter(path, true) { AutoFlush = true };
+            _path = path;
         }
 
         public void Info(string format, params object[] args)
@@ -26,15 +27,17 @@ namespace Elysium.ApplicationBase.Model
 
         private void Write(string level, string message)
         {
-            lock (_writer)
+            lock (_lock)
             {
-                _writer.WriteLine("{0:yyyy-MM-dd HH:mm:ss} {1} {2}", DateTime.Now, level, message);
+                File.AppendAllText(_path, string.Format("{0:yyyy-MM-dd HH:mm:ss} {1} {2}{3}", DateTime.Now, level, message, Environment.NewLine));
             }
         }
 
+        /// <summary>
+        /// 書くたびにファイルを開くので、閉じるものはない (ジョブは終わったあとも書く)
+        /// </summary>
         public void Dispose()
         {
-            _writer.Dispose();
         }
 
         public class Factory
