@@ -20,10 +20,7 @@ namespace Elysium.AsfalisLite.ViewModel.OutputResult
             _configurationCad = configurationCad;
             _preference = preference;
             _logger = logger;
-            FilePath = filePath;
         }
-
-        public string FilePath { get; private set; }
 
         /// <summary>
         /// ファイルをCADで開く。CADの指定がなければファイルの種類のCAD (優先バージョン) で開く

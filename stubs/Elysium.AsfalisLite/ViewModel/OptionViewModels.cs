@@ -46,11 +46,9 @@ namespace Elysium.AsfalisLite.ViewModel
         public FileAndFileTypeViewModel(List<Preference.ConfigurationCadList> cadConfigurationListList, List<FileType> fileTypeItems, UserInteraction userInteraction, bool isOutput, AsfalisConfiguration asfalisConfiguration, string moduleDirectory, string filePath, bool isFileTypeFixed, string cadVersion, bool isPreview)
         {
             FileTypeItems = fileTypeItems;
-            IsOutput = isOutput;
         }
 
         public List<FileType> FileTypeItems { get; private set; }
-        public bool IsOutput { get; private set; }
     }
 
     /// <summary>
