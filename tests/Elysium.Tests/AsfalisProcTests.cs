@@ -27,7 +27,7 @@ namespace Elysium.Tests
         protected readonly string Root = Path.Combine(Path.GetTempPath(), "asfalisproc-" + Guid.NewGuid().ToString("N"));
         protected readonly IpcRemoteObject Queue = new IpcRemoteObject();
         protected readonly string CommonDirectory;
-        readonly IChannel _channel = new IpcServerChannel("ipc server", AsfalisLite.Model.JobScheduler.IpcChannelName);
+        readonly IChannel _channel = IpcRemoteObject.CreateServerChannel(AsfalisLite.Model.JobScheduler.IpcChannelName);
 
         protected JobSchedulerQueueTestBase()
         {

@@ -23,9 +23,6 @@ namespace Elysium.Tests
 		public PtCsLibAppTests()
 		{
 			Directory.CreateDirectory(dir);
-			// The test run may shadow-copy PtCsLibApp.exe: its native EsLib goes beside the copy
-			var esLib = Path.Combine(Path.GetDirectoryName(App.Location), "libEsLib.so");
-			if (!File.Exists(esLib)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libEsLib.so"), esLib);
 			ini = Path.Combine(dir, "settings.ini");
 			// Stand-in viewer/editor app: writes the arguments it got, one a line
 			recorder = Path.Combine(dir, "recorder.sh");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.Remoting;
@@ -31,7 +32,8 @@ namespace Elysium.JobScheduler
         public static void Main()
         {
             log4net.Config.BasicConfigurator.Configure();
-            ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            // Monoでは名前のないIPCチャネルはどれも"unix"になるため、サーバーチャネルと並ぶクライアントチャネルに名前を付ける
+            ChannelServices.RegisterChannel(new IpcClientChannel(new Hashtable { { "name", "ipc client" } }, null), false);
             var args = Environment.GetCommandLineArgs();
             if (AsfalisLite.Model.JobScheduler.TryEnqueue(args.ToList()))
             {
@@ -40,7 +42,7 @@ namespace Elysium.JobScheduler
 
             // 2つめ以降の起動からコマンドラインを受け取るキュー
             RemoteObject = new IpcRemoteObject();
-            ChannelServices.RegisterChannel(new IpcServerChannel("ipc server", AsfalisLite.Model.JobScheduler.IpcChannelName), false);
+            ChannelServices.RegisterChannel(IpcRemoteObject.CreateServerChannel(AsfalisLite.Model.JobScheduler.IpcChannelName), false);
             RemotingServices.Marshal(RemoteObject, "queue");
 
             ExecutorServiceFactory.Instance.Initialize("JobScheduler_" + Process.GetCurrentProcess().Id, AppDomain.CurrentDomain.BaseDirectory,
