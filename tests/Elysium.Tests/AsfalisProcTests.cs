@@ -178,6 +178,30 @@ namespace Elysium.Tests
         }
 
         [Fact]
+        public void StartProcOfTheProductStartsAsfalisProc()
+        {
+            // the product's bin: AsfalisProc.exe with its libraries and configuration
+            foreach (var file in Directory.GetFiles(Bin, "*.dll").Concat(Directory.GetFiles(Bin, "AsfalisProc.exe*")))
+            {
+                File.Copy(file, Path.Combine(Root, "bin", Path.GetFileName(file)));
+            }
+            Directory.CreateDirectory(Path.Combine(Root, "bin", "config"));
+            foreach (var file in Directory.GetFiles(Path.Combine(Bin, "config")))
+            {
+                File.Copy(file, Path.Combine(Root, "bin", "config", Path.GetFileName(file)));
+            }
+
+            AdtInstallation.FindAdtInstallation().StartProc("ShowTranslationList", new[] { Write("model.stp", "solid") });
+
+            List<string> commandLine = null;
+            for (int i = 0; i < 600 && (commandLine = Queue.Dequeue()) == null; i++)
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            Assert.Equal("/Command:ShowTranslationList", commandLine?.ElementAt(1));
+        }
+
+        [Fact]
         public void PreferenceInitializesTheSharedDataAndTheInstallation()
         {
             Directory.Delete(CommonDirectory, true);
