@@ -191,7 +191,7 @@ namespace Elysium.Tests
                 File.Copy(file, Path.Combine(Root, "bin", "config", Path.GetFileName(file)));
             }
 
-            AdtInstallation.FindAdtInstallation().StartProc("ShowTranslationList", new[] { Write("model.stp", "solid") });
+            AdtInstallation.FindAdtInstallation().StartProc("ShowTranslationList", new string[0]);
 
             List<string> commandLine = null;
             for (int i = 0; i < 600 && (commandLine = Queue.Dequeue()) == null; i++)
