@@ -51,8 +51,16 @@ namespace Elysium.JobScheduler
             var app = new App { ShutdownMode = ShutdownMode.OnExplicitShutdown };
             var viewModel = new JobSchedulerViewModel(new UserInteraction(), Logger);
             var window = CreateWindow(viewModel);
+            // WPFには通知領域のアイコンがないため、Windows FormsのNotifyIconを使う
+            var notifyIcon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Text = viewModel.DisplayName };
+            notifyIcon.DoubleClick += (s, e) =>
+            {
+                window.Show();
+                window.Activate();
+            };
             viewModel.RequestActivate += (s, e) =>
             {
+                notifyIcon.Visible = e.NotifyIcon;
                 if (e.WindowVisible)
                 {
                     window.Show();
@@ -71,6 +79,8 @@ namespace Elysium.JobScheduler
             app.Exit += (s, e) =>
             {
                 ShuttingDown = true;
+                notifyIcon.Visible = false;
+                notifyIcon.Dispose();
                 ExecutorServiceFactory.Instance.ExecutorService.Terminate();
             };
 

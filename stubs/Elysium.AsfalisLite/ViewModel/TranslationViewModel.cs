@@ -54,6 +54,7 @@ namespace Elysium.AsfalisLite.ViewModel
 
         private StatusType _status;
         private int _progress;
+        private string _errorReason;
 
         public TranslationViewModel(string workingDirectory, string inputFilePath, CadViewModel outputResultViewModel)
         {
@@ -68,7 +69,11 @@ namespace Elysium.AsfalisLite.ViewModel
         public ScriptExecution ScriptExecution { get; set; }
         public string OutputFilePath { get; set; }
         public ProgressInfo CurrentProgressInfo { get; set; }
-        public string ErrorReason { get; set; }
+        public string ErrorReason
+        {
+            get { return _errorReason; }
+            set { _errorReason = value; OnPropertyChanged("ErrorReason"); }
+        }
 
         /// <summary>出力を開くCAD</summary>
         public CadViewModel OutputResultViewModel { get; set; }
