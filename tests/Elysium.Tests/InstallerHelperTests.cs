@@ -78,6 +78,7 @@ namespace Elysium.Tests
             Seed(@"SOFTWARE\Dassault Systemes\V6\R2019x\Desktop\0", "Osds", Path.GetFileName(Dir("R2019x", "win_b64")));
             Seed(@"SOFTWARE\Siemens Corp.\NX I-deas\6", null, @"C:\Ideas\");
             Seed(@"SOFTWARE\CoCreate\SolidDesigner\19.0.1", "PathName", @"C:\CoCreate");
+            Seed(@"SOFTWARE\Autodesk\Inventor\RegistryVersion23.0", "Location", @"C:\Autodesk\Inventor 2019\");
 
             Assert.Equal(proe1Bat, Common.GetCadInstalledPath("104", "wildfire5"));
             Assert.Equal(parametricBat, Common.GetCadInstalledPath("104", "7.0"));
@@ -88,6 +89,7 @@ namespace Elysium.Tests
             Assert.Equal(Path.Combine(_root, "R2019x") + @"\win_b64", Common.GetCadInstalledPath("195", "R2019x"));
             Assert.Equal(@"C:\Ideas", Common.GetCadInstalledPath("103", "6"));
             Assert.Equal(Path.Combine(@"C:\CoCreate", "binx64"), Common.GetCadInstalledPath("112", "19.0"));
+            Assert.Equal(@"C:\Autodesk\Inventor 2019\", Inventor.GetInventorInstallDir("2019"));
         }
 
         [Fact]
@@ -231,6 +233,14 @@ namespace Elysium.Tests
             Assert.Equal("1", ATS.GetInstallConfContent("RESOURCE_OPTION"));
             Assert.Equal("EX6.2", ATS.PreviousDisplayVersion("EX7.0.1"));
 
+            // the newest install counts, whatever order the registry lists them in
+            foreach (var version in new[] { "EX6.2.0", "EX7.0.0", "EX6.0.1" })
+            {
+                Seed(@"SOFTWARE\Elysium\TransServer\Installations\" + version, "InstalledVersion", version);
+            }
+
+            Assert.Equal(1, ATS.IsAllowInstallation("EX7.0.1"));
+
             Assert.True(new ProductVersion("6.1.0.12").IsNewerThan(new ProductVersion("6.1.0.9")));
             Assert.False(new ProductVersion("6.0.9").IsNewerThan(new ProductVersion("6.1")));
         }
@@ -260,7 +270,6 @@ namespace Elysium.Tests
                 Assert.True(string.IsNullOrEmpty(Common.GetCadInstalledPath(cadId, "1880")), cadId);
             }
 
-            Assert.Equal("", Inventor.GetInventorInstallDir("2020"));
             Assert.Null(AdcHelper.GetInstallation());
 
             var app = Dir("app");

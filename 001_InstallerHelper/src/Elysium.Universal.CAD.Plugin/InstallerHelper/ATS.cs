@@ -82,7 +82,7 @@ namespace InstallerHelper
                 {
                     if (atsInstallInfo != null)
                     {
-                        var subKey = atsInstallInfo.GetSubKeyNames().ToList().Last();
+                        var subKey = atsInstallInfo.GetSubKeyNames().OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToList().Last();
                         if (subKey != null)
                         {
                             var value = Registry.GetValue($@"HKEY_LOCAL_MACHINE\{atsInstallKey}\{subKey}",

@@ -16,7 +16,7 @@ namespace InstallerHelper
                     {
                         foreach (var subSubKeyName in subKey.GetSubKeyNames())
                         {
-                            if (subSubKeyName.Contains(string.Format("RegistryVersion{0}", GetInternalVersion(version))))
+                            if (subSubKeyName.IndexOf(string.Format("RegistryVersion{0}", GetInternalVersion(version)), System.StringComparison.OrdinalIgnoreCase) >= 0)
                             {
                                 string path = (string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Autodesk\Inventor\" + subSubKeyName, "Location", "");
                                 if (!string.IsNullOrEmpty(path))
