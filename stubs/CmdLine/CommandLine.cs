@@ -92,7 +92,14 @@ namespace CmdLine
                 }
                 else
                 {
-                    property.SetValue(result, ChangeType(arg.Substring(separator + 1), property.PropertyType));
+                    try
+                    {
+                        property.SetValue(result, ChangeType(arg.Substring(separator + 1), property.PropertyType));
+                    }
+                    catch (Exception ex) when (ex is FormatException || ex is OverflowException)
+                    {
+                        throw new CommandLineException("Bad value: " + arg);
+                    }
                 }
             }
             return result;

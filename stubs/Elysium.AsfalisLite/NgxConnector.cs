@@ -150,8 +150,8 @@ namespace Elysium.AsfalisLite
         {
             var preference = GetPreference();
             var configuration = preference.AsfalisConfiguration;
-            job.WriterCadId = job.WriterCadId ?? configuration.GuessCadIdByFile(job.InputFilePath);
-            job.ReaderCadId = job.ReaderCadId ?? configuration.GuessCadIdByFile(job.OutputFilePath ?? "");
+            job.WriterCadId = job.WriterCadId ?? configuration.GuessCadIdListByFile(job.InputFilePath).FirstOrDefault();
+            job.ReaderCadId = job.ReaderCadId ?? configuration.GuessCadIdListByFile(job.OutputFilePath ?? "").FirstOrDefault();
             if (job.WriterComponent == null && job.WriterCadId != CadId.Enf)
             {
                 job.WriterComponent = CreateComponent(configuration.FindWriterServiceByCadId(job.WriterCadId), configuration);

@@ -12,7 +12,6 @@
 #include <strings.h>
 
 #define PATH_MAX_LEN 4096
-#define LINE_MAX_LEN 4096
 #define VALUE_MAX_LEN 1024
 
 static char g_application[260], g_company[260], g_basePath[PATH_MAX_LEN], g_stringPoolPath[PATH_MAX_LEN];
@@ -50,11 +49,12 @@ static char *trim(char *s)
 /* Reads section/key of an INI file into value (at most VALUE_MAX_LEN). Returns 1 when the key is there. */
 static int read_ini(const char *path, const char *section, const char *key, char *value)
 {
-	char fixed[PATH_MAX_LEN], line[LINE_MAX_LEN];
+	char fixed[PATH_MAX_LEN], *line = NULL;
+	size_t lineCap = 0;
 	int inSection = 0, found = 0;
 	FILE *fp;
 	if (section == NULL || key == NULL || !set_path(fixed, sizeof fixed, path) || (fp = fopen(fixed, "r")) == NULL) return 0;
-	while (!found && fgets(line, sizeof line, fp)) {
+	while (!found && getline(&line, &lineCap, fp) != -1) {
 		char *s = trim(line), *eq;
 		if (s == line && (unsigned char)s[0] == 0xEF) s += 3; /* UTF-8 BOM */
 		if (*s == '[') {
@@ -73,6 +73,7 @@ static int read_ini(const char *path, const char *section, const char *key, char
 			found = 1;
 		}
 	}
+	free(line);
 	fclose(fp);
 	return found;
 }
@@ -80,18 +81,27 @@ static int read_ini(const char *path, const char *section, const char *key, char
 /* Writes section/key=value: replaces the key's line, else adds it at the end of its section, else adds the section. */
 static int write_ini(const char *path, const char *section, const char *key, const char *value)
 {
-	char fixed[PATH_MAX_LEN], line[LINE_MAX_LEN], copy[LINE_MAX_LEN];
+	char fixed[PATH_MAX_LEN], *line = NULL, *copy = NULL;
 	char *text = NULL, *tmp;
-	size_t len = 0, cap = 0, insertAt = (size_t)-1;
+	size_t len = 0, cap = 0, lineCap = 0, insertAt = (size_t)-1;
+	ssize_t got;
 	int inSection = 0, done = 0;
 	FILE *fp;
 	if (section == NULL || key == NULL || !set_path(fixed, sizeof fixed, path)) return 0;
 	if (value == NULL) value = "";
 	if ((fp = fopen(fixed, "r")) != NULL) {
-		while (fgets(line, sizeof line, fp)) {
+		/* each line whole, whatever its length, with room for its line end or for the key's new line */
+		while ((got = getline(&line, &lineCap, fp)) != -1) {
 			char *s, *eq;
-			size_t n = strlen(line);
-			if (n > 0 && line[n - 1] != '\n') { line[n++] = '\n'; line[n] = '\0'; }
+			size_t n = (size_t)got, need = n + strlen(key) + strlen(value) + 3;
+			if (need > lineCap) {
+				if ((tmp = realloc(line, need)) == NULL) break;
+				line = tmp;
+				lineCap = need;
+			}
+			if ((tmp = realloc(copy, lineCap)) == NULL) break;
+			copy = tmp;
+			if (line[n - 1] != '\n') { line[n++] = '\n'; line[n] = '\0'; }
 			strcpy(copy, line);
 			s = trim(copy);
 			if (!done && *s == '[') {
@@ -102,21 +112,24 @@ static int write_ini(const char *path, const char *section, const char *key, con
 			} else if (!done && inSection && *s != ';' && (eq = strchr(s, '=')) != NULL) {
 				*eq = '\0';
 				if (strcasecmp(trim(s), key) == 0) {
-					snprintf(line, sizeof line, "%s=%s\n", key, value);
+					snprintf(line, lineCap, "%s=%s\n", key, value);
 					n = strlen(line);
 					done = 2;
 				}
 			}
 			if (len + n + 1 > cap) {
 				cap = (len + n + 1) * 2;
-				if ((tmp = realloc(text, cap)) == NULL) { free(text); fclose(fp); return 0; }
+				if ((tmp = realloc(text, cap)) == NULL) break;
 				text = tmp;
 			}
 			memcpy(text + len, line, n + 1);
 			len += n;
 			if (inSection && *s != '\0' && done == 0) insertAt = len;
 		}
+		free(line);
+		free(copy);
 		fclose(fp);
+		if (got != -1) { free(text); return 0; } /* out of memory */
 	}
 	if ((fp = fopen(fixed, "w")) == NULL) { free(text); return 0; }
 	if (done == 2) {

@@ -112,8 +112,10 @@ namespace ExecutorService
                 current = stepOutput;
             }
 
-            var succeeded = errorCodes.All(code => (int)code["rc"] == 0);
-            var result = new JObject { ["succeeded"] = succeeded, ["error_code_list"] = errorCodes };
+            // a job whose output was never written (no service reads its input) has failed
+            var written = File.Exists(output);
+            var succeeded = written && errorCodes.All(code => (int)code["rc"] == 0);
+            var result = new JObject { ["succeeded"] = succeeded, ["error_code_list"] = errorCodes, ["error_reason"] = written ? null : "No output was written: " + output };
             if (type == "cad2cad")
             {
                 result["output_top_file_path"] = succeeded ? output : null;

@@ -253,6 +253,8 @@ namespace Elysium.Tests
         {
             Assert.Equal(1, AsfalisProc("/Command:ShowTranslationList", "/WindowVisible"));
             Assert.Contains("Unknown switch: /WindowVisible", _output);
+            Assert.Equal(1, AsfalisProc("/Command:ImportDialog", "/FileTypeIndex:abc"));
+            Assert.Contains("Bad value: /FileTypeIndex:abc", _output);
             Assert.Equal(1, AsfalisProc("/Command:LaunchCad", "/CadId:117"));
             Assert.Contains("/Command:LaunchCad is not implemented", _output);
             // no /Command: About

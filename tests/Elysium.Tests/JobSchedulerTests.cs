@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using Asfalis.Model;
+using Asfalis.Model.ExecutorService;
 using CmdLine;
 using Elysium.JobScheduler.Model;
 using Xunit;
@@ -72,6 +74,27 @@ namespace Elysium.Tests
             var json = Write("convert.json", "{\"InputFilePath\":\"/data/a.stp\",\"ReaderCadId\":\"117\",\"OutputFilePath\":\"/out/a.CATPart\"}");
             job = HandOver("/AsfalisProcCommandType:Convert", "/InputFilePath:" + json, "/Identification:cad-1");
             Assert.Equal(new[] { "step2enf", "enf2catiav5", "V5-6R2020", "/out/a.CATPart" }, new[] { job.WriterComponent.ServiceId, job.ReaderComponent.ServiceId, job.ReaderCadVersion, job.OutputFilePath });
+        }
+
+        [Fact]
+        public void ConvertedJobRunsThroughTheExecutorWhateverTheExtensionsCaseAndFailsWhenNoServiceReadsTheFile()
+        {
+            typeof(ExecutorServiceFactory).GetProperty("ExecutorService").SetValue(ExecutorServiceFactory.Instance, null);
+            ExecutorServiceFactory.Instance.Initialize("jobscheduler-test-" + Guid.NewGuid().ToString("N"), Bin, Root, "", 20, 5);
+            try
+            {
+                var result = HandOver("/AsfalisProcCommandType:Convert", "/TargetPath:" + Write("PART.STP", "ISO-10303-21;")).Execute(Path.Combine(Root, "part.log"));
+                Assert.True(result.Succeeded, result.ErrorReason);
+                Assert.True(File.Exists(Path.Combine(Root, "PART.enf")));
+
+                result = HandOver("/AsfalisProcCommandType:Convert", "/TargetPath:" + Write("notes.txt", "notes")).Execute(Path.Combine(Root, "notes.log"));
+                Assert.False(result.Succeeded);
+                Assert.Contains("notes.enf", result.ErrorMessage(error => error.Service));
+            }
+            finally
+            {
+                ExecutorServiceFactory.Instance.ExecutorService.Terminate();
+            }
         }
 
         [Fact]

@@ -30,7 +30,7 @@ namespace Elysium.AsfalisLite.ViewModel.OutputResult
             var configurationCad = _configurationCad;
             if (configurationCad == null)
             {
-                var cadId = _configurationCadList != null ? _configurationCadList.CadId : _preference.AsfalisConfiguration.GuessCadIdByFile(filePath);
+                var cadId = _configurationCadList != null ? _configurationCadList.CadId : _preference.AsfalisConfiguration.GuessCadIdListByFile(filePath).FirstOrDefault();
                 configurationCad = _preference.FindConfigurationCad(cadId, null);
             }
             if (configurationCad == null || string.IsNullOrEmpty(configurationCad.ExecutablePath))

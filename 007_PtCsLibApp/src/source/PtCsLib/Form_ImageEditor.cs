@@ -333,7 +333,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			this.Controls.Add(this.button_Cancel);
 			this.Controls.Add(this.button_OK);
 			this.MinimumSize = new Size(300, 200);
-						this.FormClosing += new FormClosingEventHandler(this.Form_ImageEditor_FormClosing);
+			this.FormClosing += new FormClosingEventHandler(this.Form_ImageEditor_FormClosing);
 			this.toolStrip_ImageEdit.ResumeLayout(false);
 			this.ResumeLayout(false);
 		}
