@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Xml;
 using Elysium.ComponentLib;
 using Mono.Data.Sqlite;
@@ -120,6 +121,17 @@ namespace Elysium.Tests
             Assert.Equal("prt-1", asm.Instances.Single().Name);
             Assert.Equal("prt", asm.Children.Single().ComponentName);
             Assert.Equal("Creo Parametric", asm.SourceSystemName);
+
+            // through the data contract serializer: properties, user attributes and children stay
+            mcx.ComponentList = mcx.SourceCadFilePathToComponent.Values.ToList();
+            var serializer = new DataContractSerializer(typeof(McxDocument));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, mcx);
+            stream.Position = 0;
+            var copy = ((McxDocument)serializer.ReadObject(stream)).SourceCadFilePathToComponent["/m/asm.asm"];
+            Assert.Equal("ElAssembly", copy.Properties["Type"]);
+            Assert.Equal("N-1", copy.UserAttributes["PART_NO"].Value);
+            Assert.Equal("prt", copy.Children.Single().ComponentName);
         }
 
         [Fact]

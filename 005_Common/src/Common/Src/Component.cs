@@ -71,9 +71,12 @@ namespace Elysium.ComponentLib
             }
         }
 
+        [DataContract]
         public class ComponentAttribute
         {
+            [DataMember]
             public string Type { get; private set; }
+            [DataMember]
             public string Value { get; private set; }
 
             internal ComponentAttribute(string type, string value)
@@ -216,8 +219,18 @@ namespace Elysium.ComponentLib
         [OnDeserialized]
         void OnDeserialized(StreamingContext context)
         {
+            var properties = Properties;
+            var userAttributes = UserAttributes;
             InitializeCollections();
+            Properties = properties ?? Properties;
+            UserAttributes = userAttributes ?? UserAttributes;
             Properties["UserFileName"] = ComponentName;
+        }
+
+        [OnSerializing]
+        void OnSerializing(StreamingContext context)
+        {
+            ChildComponentFilePathList = Children.Select(child => child.SourceCadFilePath).ToList();
         }
 
         // Relation

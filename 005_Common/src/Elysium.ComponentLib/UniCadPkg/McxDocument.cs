@@ -601,7 +601,7 @@ namespace Elysium.ComponentLib
                             {
                                 if (hasDefaultConfigName)
                                 {
-                                    component.AddExternalReference(sourceCadFilePathToMultipleComponents[refCadFilePathList[i]].First(comp => comp.ConfigurationA == defaultConfigName));
+                                    component.AddExternalReference(sourceCadFilePathToMultipleComponents[refCadFilePathList[i]].FirstOrDefault(comp => comp.ConfigurationA == defaultConfigName) ?? sourceCadFilePathToComponent[refCadFilePathList[i]]);
                                 }
                                 else
                                 {
