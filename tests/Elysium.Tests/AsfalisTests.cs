@@ -99,6 +99,21 @@ namespace Elysium.Tests
             Assert.Equal(new[] { "on", "off" }, hidden.ParamValueList.ParamValues.Select(v => v.Value));
             Assert.Equal("The input file could not be read", controllerSetting.GetErrorMessageFromVelnovelRc(1));
 
+            // the setting written back loads (here for a language of no file of its own) with no entry twice
+            var settingPath = Path.Combine(BinDir, "config", "ngx_option_en.xml");
+            var shipped = File.ReadAllText(settingPath);
+            try
+            {
+                controllerSetting.Serialize("en");
+                var again = ControllerSetting.Deserialize("xx");
+                Assert.Equal(controllerSetting.CadList.Items.Select(i => i.Id), again.CadList.Items.Select(i => i.Id));
+                Assert.Equal(controllerSetting.GetParamList("cad2enf", CadId.CatiaV5).Count, again.GetParamList("cad2enf", CadId.CatiaV5).Count);
+            }
+            finally
+            {
+                File.WriteAllText(settingPath, shipped);
+            }
+
             var unit = BasicOptions.Deserialize("CATIA V5", "enf2cad", "en").BasicOptionList.Single();
             Assert.Contains(unit.CadParamKey, controllerSetting.GetParamList("enf2cad", CadId.CatiaV5).Keys);
             var categories = BasicOptionCategories.Deserialize("en").BasicCategoryList;
@@ -198,6 +213,11 @@ namespace Elysium.Tests
             var saved = AtsScenarioExecution.LoadFromWorkingDirectory(job.WorkingDirectory);
             Assert.Equal(saved.JobLotId, checkout.JobLotId);
             Assert.NotEqual(0, saved.JobId);
+
+            // run again twice: the job lot's upload folder and the output already hold the files
+            saved.Execute(null);
+            saved.Execute(null);
+            Assert.True(AtsScenarioExecutionResult.LoadResultFromWorkingDirectory(job.WorkingDirectory).Succeeded);
         }
 
         [Fact]

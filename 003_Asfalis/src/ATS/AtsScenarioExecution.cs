@@ -87,7 +87,7 @@ namespace Asfalis.Model
             Directory.CreateDirectory(Path.Combine(AtsUploadFileServerPath, directoryName));
             foreach (var file in files)
             {
-                File.Copy(Path.Combine(dir, file), Path.Combine(Path.Combine(AtsUploadFileServerPath, directoryName, file)));
+                File.Copy(Path.Combine(dir, file), Path.Combine(Path.Combine(AtsUploadFileServerPath, directoryName, file)), true);
             }
 
             var jobLotId = JobLotId;
@@ -118,7 +118,7 @@ namespace Asfalis.Model
 
                     foreach (var file in Directory.GetFiles(Path.GetDirectoryName(resultFilePath)))
                     {
-                        File.Copy(file, Path.Combine(OutputDirectoryPath, Path.GetFileName(file)));
+                        File.Copy(file, Path.Combine(OutputDirectoryPath, Path.GetFileName(file)), true);
                     }
 
                     result.ResultFilePath = destination;

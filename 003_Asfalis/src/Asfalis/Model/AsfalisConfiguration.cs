@@ -63,14 +63,14 @@ namespace Asfalis.Model
             {
                 foreach (string ext in item.Ext.Split(','))
                 {
-                    if ("." + ext == fileExt)
+                    if (("." + ext).Equals(fileExt, StringComparison.OrdinalIgnoreCase))
                     {
                         return item.Id;
                     }
                 }
             }
             var fileName = Path.GetFileName(filePath);
-            if (fileName != null && Regex.IsMatch(fileName, @"\d+$"))
+            if (fileName != null && Regex.IsMatch(fileName, @"\.\d+$"))
             {
                 //ルビー
                 return "104";
@@ -166,6 +166,10 @@ namespace Asfalis.Model
                         {
                             if (cadVersion == null)
                             {
+                                if (string.IsNullOrEmpty(condition.ComponentPath))
+                                {
+                                    continue;
+                                }
                                 path = Path.Combine(moduleDirectory, condition.ComponentPath);
                                 if (File.Exists(path) == false && Directory.Exists(path) == false)
                                 {
@@ -209,6 +213,10 @@ namespace Asfalis.Model
                     {
                         foreach (Condition condition in conditionList)
                         {
+                            if (string.IsNullOrEmpty(condition.ComponentPath))
+                            {
+                                continue;
+                            }
                             string path = Path.Combine(moduleDirectory, condition.ComponentPath);
                             if (File.Exists(path) == true || Directory.Exists(path) == true)
                             {
@@ -353,6 +361,10 @@ namespace Asfalis.Model
             {
                 foreach (Condition condition in service.ConditionList.Items)
                 {
+                    if (string.IsNullOrEmpty(condition.ComponentPath))
+                    {
+                        continue;
+                    }
                     string path = Path.Combine(moduleDirectory, condition.ComponentPath);
                     if (File.Exists(path) || Directory.Exists(path))
                     {

@@ -164,15 +164,17 @@ namespace Asfalis.Model
                     startInfo.EnvironmentVariables[item.Key] = item.Value;
                 }
             }
-            var process = Process.Start(startInfo);
-            if (process != null)
+            using (var process = Process.Start(startInfo))
             {
-                if (bWait)
+                if (process != null)
                 {
-                    process.WaitForExit();
-                    return process.ExitCode;
+                    if (bWait)
+                    {
+                        process.WaitForExit();
+                        return process.ExitCode;
+                    }
+                    else return 0;
                 }
-                else return 0;
             }
             return 1;
         }

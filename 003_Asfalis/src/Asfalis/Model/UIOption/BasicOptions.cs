@@ -26,7 +26,7 @@ namespace Asfalis.Model.Basic
         {
             BasicOptions basicOptions = null;
             // Modelリストにキャッシュが存在する場合はそれを返す
-            string m = cad + step;
+            string m = cad + step + lang;
 
             if (_basicOptionMap.ContainsKey(m))
             {

@@ -54,6 +54,11 @@ namespace Asfalis.Model.AdcSetting
         {
             foreach (var parameter in service.Parameters)
             {
+                if (paramListToAdd.Params.Any(p => p.Key == parameter.Key))
+                {
+                    // already in the setting file (written by Serialize)
+                    continue;
+                }
                 string paramDesc = parameter.Description["en"];
                 if (parameter.Description.ContainsKey(lang))
                 {
@@ -130,6 +135,7 @@ namespace Asfalis.Model.AdcSetting
                 return _controllerSetting[lang];
             }
 
+            ControllerSetting controllerSetting = null;
             try
             {
                 string xmlStr;
@@ -138,7 +144,7 @@ namespace Asfalis.Model.AdcSetting
                     xmlStr = reader.ReadToEnd();
                 }
                 XmlSerializer serializer = new XmlSerializer(typeof(ControllerSetting));
-                _controllerSetting[lang] = (ControllerSetting)serializer.Deserialize(new StringReader(xmlStr));
+                controllerSetting = (ControllerSetting)serializer.Deserialize(new StringReader(xmlStr));
 
                 NgxOption ngxOption = JsonConvert.DeserializeObject<NgxOption>(File.ReadAllText(Path.Combine(Assembly.GetExecutingAssembly().Location, @"..\config\ngx_option.json")));
 
@@ -172,7 +178,10 @@ namespace Asfalis.Model.AdcSetting
                             cadListItem.Ext = "";
                         }
 
-                        _controllerSetting[lang].CadList.Items.Add(cadListItem);
+                        if (!controllerSetting.CadList.Items.Any(item => item.Id == cadListItem.Id))
+                        {
+                            controllerSetting.CadList.Items.Add(cadListItem);
+                        }
                     }
                 }
 
@@ -180,7 +189,7 @@ namespace Asfalis.Model.AdcSetting
                 {
                     foreach (NgxOption.Service ngxOptionService in ngxOption.ServiceList)
                     {
-                        foreach (Component componentType in _controllerSetting[lang].ComponentList.Components)
+                        foreach (Component componentType in controllerSetting.ComponentList.Components)
                         {
                             if (componentType.Key == ngxOptionService.Type)
                             {
@@ -219,13 +228,14 @@ namespace Asfalis.Model.AdcSetting
                     }
                 }
 
-                _controllerSetting[lang].OnDeserialized();
+                controllerSetting.OnDeserialized();
+                _controllerSetting[lang] = controllerSetting;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
-            return _controllerSetting[lang];
+            return controllerSetting;
         }
 
         /// <summary>
@@ -250,6 +260,7 @@ namespace Asfalis.Model.AdcSetting
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
