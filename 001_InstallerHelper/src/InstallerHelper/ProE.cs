@@ -93,7 +93,7 @@ if not exist """ + cadInstallDir + @""" (
                 {
                     if (regKey != null)
                     {
-                        var subRegKey = regKey.GetSubKeyNames().OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToList().Last();
+                        var subRegKey = regKey.GetSubKeyNames().OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToList().LastOrDefault();
                         if (subRegKey != null)
                         {
                             return (string)Registry.GetValue(string.Format("HKEY_LOCAL_MACHINE\\{0}\\{1}", regPath, subRegKey), "InstallDir", "");
@@ -146,7 +146,7 @@ if not exist """ + cadInstallDir + @""" (
                         {
                             if (regKey != null)
                             {
-                                var mRegPath = regKey.GetSubKeyNames().OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToList().Last();
+                                var mRegPath = regKey.GetSubKeyNames().OrderBy(name => name, StringComparer.OrdinalIgnoreCase).ToList().LastOrDefault();
 
                                 if (mRegPath != null)
                                 {

@@ -44,13 +44,15 @@ namespace InstallerHelper
             psi.RedirectStandardError = true;
             try
             {
-                var p = Process.Start(psi);
-                //コンソールと同期
-                p.WaitForExit(10000);
-                //バッチの終了を待つ
-                Console.WriteLine(p.StandardOutput.ReadToEnd());
-                Console.WriteLine(p.StandardError.ReadToEnd());
-                return true;
+                using (var p = Process.Start(psi))
+                {
+                    //コンソールと同期
+                    var exited = p.WaitForExit(10000);
+                    //バッチの終了を待つ
+                    Console.WriteLine(p.StandardOutput.ReadToEnd());
+                    Console.WriteLine(p.StandardError.ReadToEnd());
+                    return exited && p.ExitCode == 0;
+                }
             }
             catch (Exception e)
             {
@@ -248,12 +250,12 @@ namespace InstallerHelper
                             if (int.TryParse(subRegKey, out subRegKeyInt)
                                 && subRegKeyInt > regVersionKeyInt)
                             {
-                                regVersionKeyInt = subRegKeyInt;
-
                                 var regPath2 = string.Format(@"{0}\{1}", regPath, subRegKey);
 
-                                if (Registry.LocalMachine.OpenSubKey(regPath2) != null)
+                                var subKey = Registry.LocalMachine.OpenSubKey(regPath2);
+                                if (subKey != null)
                                 {
+                                    subKey.Close();
                                     var registryPath2 = string.Format("HKEY_LOCAL_MACHINE\\{0}", regPath2);
                                    
                                     string osName = (string)Registry.GetValue(registryPath2, "OSNAME", null );
@@ -265,6 +267,7 @@ namespace InstallerHelper
                                         {
                                             if (Directory.Exists(installDir))
                                             {
+                                                regVersionKeyInt = subRegKeyInt;
                                                 regVersionKey = installDir + "\\code\\bin";
                                             }
                                         }

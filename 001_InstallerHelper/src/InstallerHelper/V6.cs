@@ -57,13 +57,15 @@ namespace InstallerHelper
             psi.RedirectStandardError = true;
             try
             {
-                var p = Process.Start(psi);
-                //コンソールと同期
-                p.WaitForExit(10000);
-                //バッチの終了を待つ
-                Console.WriteLine(p.StandardOutput.ReadToEnd());
-                Console.WriteLine(p.StandardError.ReadToEnd());
-                return true;
+                using (var p = Process.Start(psi))
+                {
+                    //コンソールと同期
+                    var exited = p.WaitForExit(10000);
+                    //バッチの終了を待つ
+                    Console.WriteLine(p.StandardOutput.ReadToEnd());
+                    Console.WriteLine(p.StandardError.ReadToEnd());
+                    return exited && p.ExitCode == 0;
+                }
             }
             catch (Exception e)
             {
@@ -108,8 +110,10 @@ namespace InstallerHelper
                         foreach (var subRegKey in regKey.GetSubKeyNames())
                         {
                             var regPath2 = string.Format(@"{0}\{1}", regPath, subRegKey);
-                            if (Registry.LocalMachine.OpenSubKey(regPath2) != null)
+                            var subKey = Registry.LocalMachine.OpenSubKey(regPath2);
+                            if (subKey != null)
                             {
+                                subKey.Close();
                                 var registryPath2 = string.Format("HKEY_LOCAL_MACHINE\\{0}", regPath2);
                                 string installDir = (string)Registry.GetValue(registryPath2, "Path", null);
                                 if (!string.IsNullOrEmpty(installDir))
@@ -117,7 +121,7 @@ namespace InstallerHelper
                                     if (Directory.Exists(installDir))
                                     {
                                         string targetOSName = (string)Registry.GetValue(registryPath2, "Osds", null);
-                                        if (!string.IsNullOrEmpty(targetOSName))
+                                        if (targetOSName == targetOsName)
                                         {
                                             installDir = string.Format("{0}\\{1}", installDir, targetOSName);
 

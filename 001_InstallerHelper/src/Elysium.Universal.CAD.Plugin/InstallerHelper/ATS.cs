@@ -10,7 +10,9 @@ namespace InstallerHelper
     {
         public static string PreviousDisplayVersion(string installerVersion)
         {
-            return AtsDisplayVersion(AtsInnerVersion(installerVersion) - 1);
+            var innerVersion = AtsInnerVersion(installerVersion);
+            // the oldest known release has no previous one
+            return innerVersion == 0 ? "" : AtsDisplayVersion(innerVersion - 1);
         }
 
         public static int IsAllowInstallation(string installerVersion)

@@ -52,14 +52,17 @@ namespace InstallerHelper
                 }
             }
 
-            if (key.GetValue("Location") is string location)
+            using (key)
             {
-                if (string.IsNullOrEmpty(location))
+                if (key.GetValue("Location") is string location)
                 {
-                    return null;
-                }
+                    if (string.IsNullOrEmpty(location))
+                    {
+                        return null;
+                    }
 
-                return new AdcInstallation(location);
+                    return new AdcInstallation(location);
+                }
             }
 
             return null;
@@ -154,6 +157,7 @@ namespace InstallerHelper
             if (usersKey != null)
             {
                 var usersValue = usersKey.GetValue("UseAsfalisFeature") as string;
+                usersKey.Close();
                 if (usersValue != null)
                 {
                     adtInstallation.IsAsfalisFeatureEnabled = usersValue == "1";
@@ -170,6 +174,7 @@ namespace InstallerHelper
                 if (machineKey != null)
                 {
                     var machineValue = machineKey.GetValue("UseAsfalisFeature") as string;
+                    machineKey.Close();
                     if (machineValue != null)
                     {
                         adtInstallation.IsAsfalisFeatureEnabled = machineValue == "1";
@@ -182,8 +187,10 @@ namespace InstallerHelper
 
         public static AdtInstallation FindAdtInstallation()
         {
-            var target = Registry.LocalMachine.OpenSubKey(TargetSoftwareKey);
-            return target == null ? null : CreateAdtInstallation(target);
+            using (var target = Registry.LocalMachine.OpenSubKey(TargetSoftwareKey))
+            {
+                return target == null ? null : CreateAdtInstallation(target);
+            }
         }
     }
 }
