@@ -73,21 +73,34 @@ namespace Elysium.ApplicationIntegrator.Example
 
         static void Seed(string root)
         {
-            var adt = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\3DxSuite\SmartLauncher");
-            adt.SetValue("Location", Path.Combine(root, "SmartLauncher"));
-            adt.SetValue("ProductName", "ASFALIS EX9.1");
-            adt.SetValue("ProductVersion", "9.1.2.300");
-            Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS EX9.1\Flags").SetValue("UseAsfalisFeature", "1");
+            using (var adt = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\3DxSuite\SmartLauncher"))
+            {
+                adt.SetValue("Location", Path.Combine(root, "SmartLauncher"));
+                adt.SetValue("ProductName", "ASFALIS EX9.1");
+                adt.SetValue("ProductVersion", "9.1.2.300");
+            }
+            using (var flags = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS EX9.1\Flags"))
+            {
+                flags.SetValue("UseAsfalisFeature", "1");
+            }
 
             Directory.CreateDirectory(Path.Combine(root, "Controller", "config"));
             File.WriteAllText(Path.Combine(root, "Controller", "config", "DesktopController.ini"),
                 "[Folders]\nScenarioFolder=" + Path.Combine(root, "Scenarios") + "\n");
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS_Controller").SetValue("Location", Path.Combine(root, "Controller"));
-            Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\QFM Studio").SetValue("Location", Path.Combine(root, "QFM Studio"));
-            var cadDoctor = Registry.LocalMachine.CreateSubKey(
-                @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{84A8D8AD-8B8F-4C7A-B07A-A6BEFF870E22}");
-            cadDoctor.SetValue("InstallLocation", Path.Combine(root, "CADdoctor"));
-            cadDoctor.SetValue("DisplayVersion", "6.1.0");
+            using (var controller = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS_Controller"))
+            {
+                controller.SetValue("Location", Path.Combine(root, "Controller"));
+            }
+            using (var qfmStudio = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\QFM Studio"))
+            {
+                qfmStudio.SetValue("Location", Path.Combine(root, "QFM Studio"));
+            }
+            using (var cadDoctor = Registry.LocalMachine.CreateSubKey(
+                @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{84A8D8AD-8B8F-4C7A-B07A-A6BEFF870E22}"))
+            {
+                cadDoctor.SetValue("InstallLocation", Path.Combine(root, "CADdoctor"));
+                cadDoctor.SetValue("DisplayVersion", "6.1.0");
+            }
 
             foreach (var version in new[] { "2.9.0", "2.10.1" })
             {
@@ -95,9 +108,11 @@ namespace Elysium.ApplicationIntegrator.Example
                 Directory.CreateDirectory(Path.Combine(bin, "DiffViewer"));
                 File.WriteAllText(Path.Combine(bin, "ModelViewer.exe"), "");
                 File.WriteAllText(Path.Combine(bin, "DiffViewer", "DiffViewer_x64.exe"), "");
-                var installation = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS Model Viewer\Installations\" + version);
-                installation.SetValue("ExecutablePath", Path.Combine(bin, "ModelViewer.exe"));
-                installation.SetValue("ProductVersion", version);
+                using (var installation = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Elysium\ASFALIS Model Viewer\Installations\" + version))
+                {
+                    installation.SetValue("ExecutablePath", Path.Combine(bin, "ModelViewer.exe"));
+                    installation.SetValue("ProductVersion", version);
+                }
             }
         }
     }

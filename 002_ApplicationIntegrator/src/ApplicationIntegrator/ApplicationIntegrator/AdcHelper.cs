@@ -46,6 +46,7 @@ namespace Elysium.ApplicationIntegrator
             }
 
             var location = key.GetValue("Location") as string;
+            key.Close();
             if (string.IsNullOrEmpty(location))
             {
                 return null;

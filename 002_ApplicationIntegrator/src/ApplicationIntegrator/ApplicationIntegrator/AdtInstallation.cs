@@ -108,7 +108,7 @@ namespace Elysium.ApplicationIntegrator
 
             try
             {
-                Process.Start(AsfalisProcExePath, procArgs);
+                Process.Start(AsfalisProcExePath, procArgs)?.Dispose();
             }
             catch (Exception ex)
             {
@@ -136,6 +136,7 @@ namespace Elysium.ApplicationIntegrator
             if (hkcu != null)
             {
                 var hkcuValue = hkcu.GetValue("UseAsfalisFeature") as string;
+                hkcu.Close();
                 if (hkcuValue != null)
                 {
                     installation.IsAsfalisFeatureEnabled = hkcuValue == "1";
@@ -148,6 +149,7 @@ namespace Elysium.ApplicationIntegrator
                 if (hklm != null)
                 {
                     var hklmValue = hklm.GetValue("UseAsfalisFeature") as string;
+                    hklm.Close();
                     if (hklmValue != null)
                     {
                         installation.IsAsfalisFeatureEnabled = hklmValue == "1";
@@ -160,10 +162,12 @@ namespace Elysium.ApplicationIntegrator
 
         public static AdtInstallation FindAdtInstallation()
         {
-            var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(TargetSoftwareKey);
-            if (key != null)
+            using (var key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(TargetSoftwareKey))
             {
-                return CreateAdtInstallation(key);
+                if (key != null)
+                {
+                    return CreateAdtInstallation(key);
+                }
             }
 
             return null;

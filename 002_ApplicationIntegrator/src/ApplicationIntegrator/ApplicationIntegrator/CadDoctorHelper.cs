@@ -33,6 +33,7 @@ namespace Elysium.ApplicationIntegrator
             }
 
             var location = qfmStudio.GetValue("Location") as string;
+            qfmStudio.Close();
             if (location == null)
             {
                 return null;

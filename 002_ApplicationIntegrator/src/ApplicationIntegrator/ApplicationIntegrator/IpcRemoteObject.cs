@@ -23,19 +23,25 @@ namespace Elysium.ApplicationIntegrator
 
         public List<string> Dequeue()
         {
-            if (_queue.Any())
+            lock (_queue)
             {
-                return _queue.Dequeue();
-            }
-            else
-            {
-                return null;
+                if (_queue.Any())
+                {
+                    return _queue.Dequeue();
+                }
+                else
+                {
+                    return null;
+                }
             }
         }
 
         public void AddCommand(List<string> command)
         {
-            _queue.Enqueue(command);
+            lock (_queue)
+            {
+                _queue.Enqueue(command);
+            }
         }
 
         public static IpcRemoteObject GetRemoteObject(string name)

@@ -81,29 +81,32 @@ namespace Elysium.ApplicationIntegrator
 
             foreach (var installationKeyName in modelViewerInstallationsKey.GetSubKeyNames())
             {
-                var registryInstallation = modelViewerInstallationsKey.OpenSubKey(installationKeyName);
-                if (registryInstallation == null)
+                using (var registryInstallation = modelViewerInstallationsKey.OpenSubKey(installationKeyName))
                 {
-                    continue;
-                }
+                    if (registryInstallation == null)
+                    {
+                        continue;
+                    }
 
-                var executablePath = registryInstallation.GetValue("ExecutablePath") as string;
-                if (executablePath == null)
-                {
-                    continue;
-                }
+                    var executablePath = registryInstallation.GetValue("ExecutablePath") as string;
+                    if (executablePath == null)
+                    {
+                        continue;
+                    }
 
-                if (!File.Exists(executablePath))
-                {
-                    continue;
-                }
+                    if (!File.Exists(executablePath))
+                    {
+                        continue;
+                    }
 
-                installationList.Add(new ModelViewerInstallation()
-                {
-                    ExecutablePath = executablePath,
-                    ProductVersion = new ProductVersion(registryInstallation.GetValue("ProductVersion") as string),
-                });
+                    installationList.Add(new ModelViewerInstallation()
+                    {
+                        ExecutablePath = executablePath,
+                        ProductVersion = new ProductVersion(registryInstallation.GetValue("ProductVersion") as string),
+                    });
+                }
             }
+            modelViewerInstallationsKey.Close();
 
             return installationList;
         }
@@ -121,44 +124,47 @@ namespace Elysium.ApplicationIntegrator
 
             foreach (var installationKeyName in modelViewerInstallationsKey.GetSubKeyNames())
             {
-                var registryInstallation = modelViewerInstallationsKey.OpenSubKey(installationKeyName);
-                if (registryInstallation == null)
+                using (var registryInstallation = modelViewerInstallationsKey.OpenSubKey(installationKeyName))
                 {
-                    continue;
-                }
-
-                var executablePath = registryInstallation.GetValue("ExecutablePath") as string;
-                if (executablePath == null)
-                {
-                    continue;
-                }
-
-                if (!File.Exists(executablePath))
-                {
-                    continue;
-                }
-
-                var binDirectory = Path.GetDirectoryName(executablePath);
-
-                if (binDirectory == null)
-                {
-                    continue;
-                }
-
-                new List<string>() { "DiffViewer.exe", "DiffViewer_x64.exe" }.ForEach(exeName =>
-                {
-                    executablePath = Path.Combine(binDirectory, @"DiffViewer", exeName);
-
-                    if (File.Exists(executablePath))
+                    if (registryInstallation == null)
                     {
-                        installationList.Add(new DiffViewerInstallation()
-                        {
-                            ExecutablePath = executablePath,
-                            ProductVersion = new ProductVersion(registryInstallation.GetValue("ProductVersion") as string),
-                        });
+                        continue;
                     }
-                });
+
+                    var executablePath = registryInstallation.GetValue("ExecutablePath") as string;
+                    if (executablePath == null)
+                    {
+                        continue;
+                    }
+
+                    if (!File.Exists(executablePath))
+                    {
+                        continue;
+                    }
+
+                    var binDirectory = Path.GetDirectoryName(executablePath);
+
+                    if (binDirectory == null)
+                    {
+                        continue;
+                    }
+
+                    new List<string>() { "DiffViewer.exe", "DiffViewer_x64.exe" }.ForEach(exeName =>
+                    {
+                        executablePath = Path.Combine(binDirectory, @"DiffViewer", exeName);
+
+                        if (File.Exists(executablePath))
+                        {
+                            installationList.Add(new DiffViewerInstallation()
+                            {
+                                ExecutablePath = executablePath,
+                                ProductVersion = new ProductVersion(registryInstallation.GetValue("ProductVersion") as string),
+                            });
+                        }
+                    });
+                }
             }
+            modelViewerInstallationsKey.Close();
 
             return installationList;
         }
