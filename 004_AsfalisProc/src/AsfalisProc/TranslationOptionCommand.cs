@@ -68,6 +68,7 @@ namespace Elysium.AsfalisProc.Model
                 }
                 catch (Exception ex)
                 {
+                    exitcode = 999; //TranslationOption Failed
                     window.Close();
                     MessageBox.Show(ex.Message);
                 }
@@ -121,7 +122,7 @@ namespace Elysium.AsfalisProc.Model
                     //UIレスモード用の変換情報ファイルの作成
                     viewModel.SaveTranslationConfigurationFileForUILessMode(inputFilePath, outputFilePath, Option.FromCadId, Option.ToCadId);
                 }
-                else
+                else if (exitcode == 0) //表示時のエラー（999）はそのまま
                 {
                     //キャンセルされた場合の専用終了コード
                     exitcode = 9; //User canceled
