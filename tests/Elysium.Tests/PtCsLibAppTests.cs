@@ -163,6 +163,9 @@ namespace Elysium.Tests
 				f => !FileRedAt(t0, 1, 1) && FileRedAt(t0, 98, 1) && !RedAt(imageList(f).Images[0], 1, 15) && RedAt(imageList(f).Images[0], 62, 15),
 				f => { Click(f, "toolStripButton_Setting"); Click(f, "toolStripMenuItem_Viewer_Simple"); return true; },
 				f => { var a = Recorded(); if (a != null) Assert.Equal(new[] { "-view", t0 }, a); return a != null; },
+				// the second image turned right, then flipped (red corner back at the top left of a 60x100 image)
+				f => { Select(f, "listView_TextureImage", 1); Click(f, "toolStripMenuItem_RotateRight90"); Click(f, "toolStripMenuItem_FlipHorizontal"); return true; },
+				f => { try { using (var s = new MemoryStream(File.ReadAllBytes(t1))) using (var i = Image.FromStream(s)) return i.Width == 60 && RedAt(i, 1, 1); } catch (ArgumentException) { return false; } },
 				f => { Click(f, "button_OK"); return true; });
 			Assert.Equal(0, code);
 			Assert.Contains("ViewAppArgs=-view %F", File.ReadAllText(ini));
@@ -171,6 +174,34 @@ namespace Elysium.Tests
 				File.ReadAllText(P("info.ini")));
 			// OK puts the images back as they were
 			Assert.True(FileRedAt(t0, 1, 1) && FileRedAt(t0d, 1, 1));
+			Assert.True(FileRedAt(t1, 1, 1) && !FileRedAt(t1, 98, 58));
+		}
+
+		[Fact]
+		public void TextureEditorGoesOnPastImagesItCannotRead()
+		{
+			string t1 = MakeImage("tex/t1.png");
+			File.WriteAllText(P("tex/t1d.png"), "not an image");
+			File.WriteAllText(P("info.ini"), Ini("[ImageInfo]", "TextureNum=2", "[Image_0]", "SimpleImagePath=t0.png",
+				"[Image_1]", "SimpleImagePath=t1.png", "DetailImagePath=t1d.png"));
+			var settings = Ini("[TextureImageEdit]", "ImageInfoFilePath=" + P("info.ini"), "ImageFolder=" + P("tex"), "OrgImageFolder=" + P("org"),
+				"ViewAppPath=" + recorder, "ViewAppArgs=", "EditAppPath=", "EditAppArgs=", "EnableRotateMenu=1");
+			int code = Run<Form_ImageEditorForTexture>(settings, null,
+				// the first image is missing: the second one's thumbnail (64x38 at y 13) is still drawn
+				f => RedAt(((ImageList)Field(f, "imageList_TextureImage")).Images[1], 1, 15),
+				// its detail image can't be read: the rotation, tried once as the viewer starts, leaves both as they were
+				f =>
+				{
+					((Timer)Field(f, "timer_UpdateEvent")).Enabled = false;
+					Select(f, "listView_TextureImage", 1);
+					Click(f, "toolStripMenuItem_RotateRight90");
+					Click(f, "toolStripMenuItem_Viewer_Simple");
+					return true;
+				},
+				f => Recorded() != null,
+				f => { Click(f, "button_Cancel"); return true; });
+			Assert.Equal(100, code);
+			Assert.True(FileRedAt(t1, 1, 1) && !FileRedAt(t1, 98, 58));
 		}
 
 		[Fact]
@@ -234,7 +265,8 @@ namespace Elysium.Tests
 		public void InpaintSelectorOkRewritesUseFlags()
 		{
 			File.WriteAllText(P("ready"), "");
-			var json = SelectorJson(new[] { true, false, true }, new[] { P("ready"), P("ready"), P("ready") });
+			// the fourth image is not ready: it is not shown, and its entry stays as it was
+			var json = SelectorJson(new[] { true, false, true, true }, new[] { P("ready"), P("ready"), P("ready"), P("notready") });
 			int code = Run<Form_ImageSelector>(Ini("[ImageSelect]", "SelectorMode=1", "ImageInfoFilePath=" + json), null,
 				f =>
 				{
@@ -252,7 +284,9 @@ namespace Elysium.Tests
 				});
 			Assert.Equal(0, code);
 			var result = JObject.Parse(File.ReadAllText(json));
-			Assert.Equal(new[] { false, true, true }, result.Properties().Select(p => (bool)p.Value));
+			Assert.Equal(new[] { false, true, true, true }, result.Properties().Select(p => (bool)p.Value["useImage"]));
+			Assert.Equal(new[] { false, true, false, false }, result.Properties().Select(p => (bool)p.Value["flipY"]));
+			Assert.Equal(P("notready"), (string)result[P("sel/3.png")]["readyFile"]);
 			Assert.Equal(P("sel/0.png"), result.Properties().First().Name);
 		}
 
@@ -274,7 +308,7 @@ namespace Elysium.Tests
 					return true;
 				});
 			Assert.Equal(0, code);
-			Assert.Equal(new[] { false, true }, JObject.Parse(File.ReadAllText(json)).Properties().Select(p => (bool)p.Value));
+			Assert.Equal(new[] { false, true }, JObject.Parse(File.ReadAllText(json)).Properties().Select(p => (bool)p.Value["useImage"]));
 			Assert.EndsWith(Ini("ApplyToAll=True", "SelectIndexForApplyToAll=1"), File.ReadAllText(ini));
 		}
 

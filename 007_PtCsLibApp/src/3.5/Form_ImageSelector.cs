@@ -255,10 +255,12 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 Point scalingOffset = new Point((100 - (int)((image.Size.Width / ratio))) / 2, (100 - (int)((image.Size.Height / ratio))) / 2);
                 Bitmap resizedImage = new Bitmap(100, 100);
                 Bitmap originalImage = new Bitmap(image);
-                Graphics gp = Graphics.FromImage(resizedImage);
-                gp.Clear(Color.White);
+                using (Graphics gp = Graphics.FromImage(resizedImage))
+                {
+                    gp.Clear(Color.White);
 
-                gp.DrawImage(originalImage, scalingOffset.X, scalingOffset.Y, (int)(image.Size.Width / ratio), (int)(image.Size.Height / ratio));
+                    gp.DrawImage(originalImage, scalingOffset.X, scalingOffset.Y, (int)(image.Size.Width / ratio), (int)(image.Size.Height / ratio));
+                }
                 originalImage.Dispose();
                 return resizedImage;
             }
@@ -450,9 +452,15 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
         private void WriteToImageInfoFile()
         {
             JObject o = new JObject();
-            for (int i = 0; i < LoadedImagePaths.Count; i++)
+            for (int i = 0; i < ImagePaths.Count; i++)
             {
-                o.Add(LoadedImagePaths[i], LoadedUseImage[i]);
+                // 読み込んだ画像(先頭から順)は選択した使用フラグ、まだの画像は読んだままの使用フラグ
+                o.Add(ImagePaths[i], new JObject
+                {
+                    { "flipY", FlipY[i] },
+                    { "useImage", i < LoadedUseImage.Count ? LoadedUseImage[i] : UseImage[i] },
+                    { "readyFile", ReadyFilePaths[i] },
+                });
             }
             File.WriteAllText(this.ImageInfoFile, o.ToString());
         }

@@ -2,6 +2,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 {
 	using System;
 	using System.Drawing;
+	using System.IO;
 	using System.Windows.Forms;
 	using Jp.Co.Elysium.InfiPoints.PtCsLib.Util;
 
@@ -176,7 +177,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 
 			// 初期ディレクトリ
-			openFileDialog.InitialDirectory = this.textBox_ViewerApp.Text;
+			openFileDialog.InitialDirectory = File.Exists(this.textBox_ViewerApp.Text) ? Path.GetDirectoryName(this.textBox_ViewerApp.Text) : this.textBox_ViewerApp.Text;
 
 			// タイトル
 			openFileDialog.Title = EsLib.LoadString("PointCloud", "EditPointCloudColor", "SelectViewerAppDesc");
@@ -198,7 +199,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			OpenFileDialog openFileDialog = new OpenFileDialog();
 
 			// 初期ディレクトリ
-			openFileDialog.InitialDirectory = this.textBox_EditorApp.Text;
+			openFileDialog.InitialDirectory = File.Exists(this.textBox_EditorApp.Text) ? Path.GetDirectoryName(this.textBox_EditorApp.Text) : this.textBox_EditorApp.Text;
 
 			// タイトル
 			openFileDialog.Title = EsLib.LoadString("PointCloud", "EditPointCloudColor", "SelectEditorAppDesc");

@@ -150,7 +150,13 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib.Util
             {
                 return flag;
             }
-            return int.TryParse(strval, out value);
+            int parsed;
+            if (!int.TryParse(strval, out parsed))
+            {
+                return false;
+            }
+            value = parsed;
+            return true;
         }
 
         /// <summary>

@@ -143,14 +143,23 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 		private static Image CreateThumbnail(string imagePath)
 		{
 			Bitmap result = new Bitmap(ThumbnailWidth, ThumbnailHeight);
-			using (var g = Graphics.FromImage(result))
-			using (var baseImage = Image.FromFile(imagePath))
+			try
 			{
-				g.Clear(Color.White);
-				double scale = Math.Min(1.0, Math.Min((double)ThumbnailWidth / baseImage.Width, (double)ThumbnailHeight / baseImage.Height));
-				int picWidth = (int)(baseImage.Width * scale);
-				int picHeight = (int)(baseImage.Height * scale);
-				g.DrawImage(baseImage, (ThumbnailWidth - picWidth) / 2, (ThumbnailHeight - picHeight) / 2, picWidth, picHeight);
+				using (var g = Graphics.FromImage(result))
+				using (var baseImage = Image.FromFile(imagePath))
+				{
+					g.Clear(Color.White);
+					double scale = Math.Min(1.0, Math.Min((double)ThumbnailWidth / baseImage.Width, (double)ThumbnailHeight / baseImage.Height));
+					int picWidth = (int)(baseImage.Width * scale);
+					int picHeight = (int)(baseImage.Height * scale);
+					g.DrawImage(baseImage, (ThumbnailWidth - picWidth) / 2, (ThumbnailHeight - picHeight) / 2, picWidth, picHeight);
+				}
+			}
+			catch
+			{
+				// 読めない画像のサムネイルは破棄する
+				result.Dispose();
+				throw;
 			}
 			return result;
 		}
@@ -173,14 +182,14 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				// アプリケーション未指定の場合は既定のアプリケーションで開く
 				if (string.IsNullOrEmpty(appPath))
 				{
-					files.ForEach(file => Process.Start(file));
+					files.ForEach(file => Process.Start(file)?.Dispose());
 					return;
 				}
 
 				var fileList = string.Concat(files.Select(file => "\"" + file + "\" "));
 				var arguments = appArg ?? "";
 				arguments = arguments.Contains("%F") ? arguments.Replace("%F", fileList) : arguments + " " + fileList;
-				Process.Start(new ProcessStartInfo(appPath, arguments));
+				Process.Start(new ProcessStartInfo(appPath, arguments))?.Dispose();
 			}
 			catch
 			{

@@ -210,7 +210,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			/// <param name="angle">回転角度</param>
 			public void SetRotateAngle(int angle)
 			{
-				RotateAngle += angle;
+				// 反転した画像の右回転は、反転前の画像では左回転にあたる
+				RotateAngle += FlipState ? 360 - angle : angle;
 				RotateAngle %= 360;
 			}
 
@@ -242,7 +243,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				afterRotateActualImageAngle = RotateAngle;
 				afterFlipActualImageState = FlipState;
 
-				int rotateValue = afterRotateActualImageAngle - ActualImageRotateAngle;
+				// 実画像が反転済みなら、その回転は反転前の画像では逆向き
+				int rotateValue = ActualImageFlipState ? ActualImageRotateAngle - afterRotateActualImageAngle : afterRotateActualImageAngle - ActualImageRotateAngle;
 				if (rotateValue < 0)
 				{
 					rotateValue += 360;
@@ -463,7 +465,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 					Bitmap thumbnailBaseBmp = new Bitmap(ThumbnailWidth, ThumbnailHeight);
 					using (var g = Graphics.FromImage(thumbnailBaseBmp))
 					{
-						g.FillRectangle(new SolidBrush(Color.White), 0, 0, ThumbnailWidth, ThumbnailHeight);   // 背景を白にする
+						g.FillRectangle(Brushes.White, 0, 0, ThumbnailWidth, ThumbnailHeight);   // 背景を白にする
 					}
 					imageInfo.ThumbnailBase = thumbnailBaseBmp;
 
@@ -654,33 +656,42 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			var baseImagePath = imageInfo.SimpleImageFilePath;
 
 			Bitmap result = new Bitmap(width, height);
-			using (var g = Graphics.FromImage(result))
+			try
 			{
-				g.FillRectangle(new SolidBrush(Color.White), 0, 0, width, height);   // 背景を白にする
-				using (var baseImage = Image.FromFile(baseImagePath))
+				using (var g = Graphics.FromImage(result))
 				{
-					int picWidth = result.Width;
-					int picHeight = result.Height;
-					if (picWidth > baseImage.Width)
+					g.FillRectangle(Brushes.White, 0, 0, width, height);   // 背景を白にする
+					using (var baseImage = Image.FromFile(baseImagePath))
 					{
-						picWidth = baseImage.Width;
-					}
-					if (picHeight > baseImage.Height)
-					{
-						picHeight = baseImage.Height;
-					}
+						int picWidth = result.Width;
+						int picHeight = result.Height;
+						if (picWidth > baseImage.Width)
+						{
+							picWidth = baseImage.Width;
+						}
+						if (picHeight > baseImage.Height)
+						{
+							picHeight = baseImage.Height;
+						}
 
-					if ((double)width / (float)height > (double)baseImage.Width / (float)baseImage.Height)
-					{
-						picWidth = (int)(baseImage.Width * ((double)picHeight / (float)baseImage.Height));
-					}
-					else
-					{
-						picHeight = (int)(baseImage.Height * ((double)picWidth / (float)baseImage.Width));
-					}
+						if ((double)width / (float)height > (double)baseImage.Width / (float)baseImage.Height)
+						{
+							picWidth = (int)(baseImage.Width * ((double)picHeight / (float)baseImage.Height));
+						}
+						else
+						{
+							picHeight = (int)(baseImage.Height * ((double)picWidth / (float)baseImage.Width));
+						}
 
-					g.DrawImage(baseImage, (width - picWidth) / 2, (height - picHeight) / 2, picWidth, picHeight);
+						g.DrawImage(baseImage, (width - picWidth) / 2, (height - picHeight) / 2, picWidth, picHeight);
+					}
 				}
+			}
+			catch
+			{
+				// 読めない画像のサムネイルは破棄する
+				result.Dispose();
+				throw;
 			}
 
 			return result;
@@ -896,7 +907,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						{
 							try
 							{
-								Process.Start(currentImageFilePath);
+								Process.Start(currentImageFilePath)?.Dispose();
 							}
 							catch
 							{
@@ -969,7 +980,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				try
 				{
 					// パスを指定してexeを起動
-					Process.Start(processStartInfo);
+					Process.Start(processStartInfo)?.Dispose();
 				}
 				catch
 				{
@@ -1066,6 +1077,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 					}
 					catch (Exception e)
 					{
+						// 作れなかった詳細カラーテクスチャは使用しない
+						imageInfo.UseDetailImage = false;
 						Program.Logger.TraceEvent(TraceEventType.Error, 0, e.ToString());
 						Program.Logger.Flush();
 					}
@@ -1197,6 +1210,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			var imageList = new List<string>();
 			imageList.Add(imageInfo.SimpleImageFilePath);
 			imageList.Add(imageInfo.DetailImageFilePath);
+			var rotatedImageList = new List<string>();
 
 			foreach (string imageName in imageList)
 			{
@@ -1215,9 +1229,21 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						targetImage.RotateFlip(rotateFlipType);
 						targetImage.Save(imageName);
 					}
+					rotatedImageList.Add(imageName);
 				}
 				catch
 				{
+					// 回転済みの画像を元に戻し、実画像の状態を揃える（反転を含む操作はそれ自身で戻る）
+					var undoType = (int)rotateFlipType >= (int)RotateFlipType.RotateNoneFlipX ? rotateFlipType : (RotateFlipType)((4 - (int)rotateFlipType) % 4);
+					foreach (string rotatedImageName in rotatedImageList)
+					{
+						using (Image rotatedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(rotatedImageName))))
+						{
+							rotatedImage.RotateFlip(undoType);
+							rotatedImage.Save(rotatedImageName);
+						}
+					}
+
 					errorMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + imageName;
 					if (showErrorMessage == true)
 					{
@@ -1435,7 +1461,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						// 回転して最後の状態にするための不足分を算出する
 						if (imageInfo.ActualImageRotateAngle > 0)
 						{
-							needFlexRotateValue += (360 - imageInfo.ActualImageRotateAngle) / 90;
+							// 回転→反転した画像は、同じ角度の回転→反転で元に戻る
+							needFlexRotateValue += (imageInfo.ActualImageFlipState ? imageInfo.ActualImageRotateAngle : 360 - imageInfo.ActualImageRotateAngle) / 90;
 						}
 						// 反転して最後の状態にするための不足分を算出する
 						if (imageInfo.ActualImageFlipState == true)
@@ -1473,6 +1500,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 		private Thread RotateFlipImageThread = null;    // RotateFlipImageスレッドの実行中を知らせるためのフィールド変数
 		private Thread UpdateThumbnailBaseThread = null;    // UpdateThumbnailBaseスレッドの実行中を知らせるためのフィールド変数
+		private ImageInfo UpdateThumbnailBaseImageInfo = null;    // UpdateThumbnailBaseスレッドで更新中の画像
 
 		private void timer_UpdateEvent_Tick(object sender, EventArgs e)
 		{
@@ -1510,13 +1538,14 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 
 				// 終了時の処理
-				var updateImageInfo = UpdateThumbnailList.FirstOrDefault();
+				var updateImageInfo = UpdateThumbnailBaseImageInfo;
 				if (updateImageInfo != null)
 				{
 					switch (UpdateThumbnailBaseResult)
 					{
 						case UpdateThumbnailStatus.Error_FailedToCreateThumbnail:
-							// エラー通知するものないので処理なし
+							// エラー通知するものないのでリスト削除のみ（ファイルが変更されたら再登録される）
+							UpdateThumbnailList.Remove(updateImageInfo);
 							break;
 						case UpdateThumbnailStatus.Success:
 							UpdateThumbnailOverlayIcon(updateImageInfo);
@@ -1555,6 +1584,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			{
 				// サムネイル更新
 				UpdateThumbnailBaseThread = new Thread(UpdateThumbnailBaseThreadFunc);
+				UpdateThumbnailBaseImageInfo = updateImageInfo2;
 
 				UpdateThumbnailBaseThread.Start(updateImageInfo2);
 
@@ -2069,6 +2099,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			if (disposing && (components != null))
 			{
 				ImageFileWatcher.EnableRaisingEvents = false;
+				ImageFileWatcher.Dispose();
 				components.Dispose();
 			}
 
