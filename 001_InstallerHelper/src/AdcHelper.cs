@@ -27,13 +27,13 @@ namespace InstallerHelper
                 {
                     if (line.StartsWith("ScenarioFolder="))
                     {
-                        var lines = line.Split('=');
-                        if (lines.Length <= 1)
+                        var parts = line.Split('=');
+                        if (parts.Length <= 1)
                         {
                             break;
                         }
 
-                        ScenarioDirectory = lines[1];
+                        ScenarioDirectory = parts[1];
                         break;
                     }
                 }
@@ -95,7 +95,7 @@ namespace InstallerHelper
 
         private static string CompanyAndSeriesKey => Company + SeriesKey;
 
-        private static string TargetSoftwareKeyWithtoutVersion
+        private static string TargetSoftwareKeyWithoutVersion
         {
             get { return @"SOFTWARE\" + CompanyAndSeriesKey + @"\" + Application; }
         }
@@ -105,8 +105,8 @@ namespace InstallerHelper
             get
             {
                 return !string.IsNullOrEmpty(Version) && _modifyProductInfo
-                           ? TargetSoftwareKeyWithtoutVersion + @"\" + Version
-                           : TargetSoftwareKeyWithtoutVersion;
+                           ? TargetSoftwareKeyWithoutVersion + @"\" + Version
+                           : TargetSoftwareKeyWithoutVersion;
             }
         }
 

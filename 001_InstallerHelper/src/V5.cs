@@ -63,15 +63,15 @@ namespace InstallerHelper
 
         public static string GetDefaultEnvDir(string osdsDir)
         {
-            var daajiTxtPath = Path.Combine(osdsDir, "EnvDir.txt");
+            var envDirTxtPath = Path.Combine(osdsDir, "EnvDir.txt");
 
             var envDir = "";
-            if (!File.Exists(daajiTxtPath))
+            if (!File.Exists(envDirTxtPath))
             {
                 return envDir;
             }
 
-            using (var sr = new StreamReader(daajiTxtPath))
+            using (var sr = new StreamReader(envDirTxtPath))
             {
                 while (sr.Peek() > -1)
                 {

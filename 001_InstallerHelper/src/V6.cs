@@ -120,10 +120,10 @@ namespace InstallerHelper
                                 {
                                     if (Directory.Exists(installDir))
                                     {
-                                        string targetOSName = (string)Registry.GetValue(registryPath2, "Osds", null);
-                                        if (targetOSName == targetOsName)
+                                        string osName = (string)Registry.GetValue(registryPath2, "Osds", null);
+                                        if (osName == targetOsName)
                                         {
-                                            installDir = string.Format("{0}\\{1}", installDir, targetOSName);
+                                            installDir = string.Format("{0}\\{1}", installDir, osName);
 
                                             if (Directory.Exists(installDir))
                                             {
