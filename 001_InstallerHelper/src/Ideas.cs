@@ -25,8 +25,6 @@ namespace InstallerHelper
                     @"SOFTWARE\Wow6432Node\", @"SOFTWARE\",
                 };
 
-                var versionField = version;
-
                 // foreach vendor candidate
                 foreach (var itVendor in vendorCandidate)
                 {
@@ -43,7 +41,7 @@ namespace InstallerHelper
                             {
                                 if (vendorKey != null)
                                 {
-                                    using (var versionKey = vendorKey.OpenSubKey(versionField))
+                                    using (var versionKey = vendorKey.OpenSubKey(version))
                                     {
                                         if (versionKey != null)
                                         {

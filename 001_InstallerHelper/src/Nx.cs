@@ -122,8 +122,7 @@ if exist ""%1"" (
                         }
 
                         var uiVersion = string.Format("Unigraphics V{0}", version);
-                        var value = installedKey.GetValue(uiVersion, null);
-                        var startExe = value as string;
+                        var startExe = installedKey.GetValue(uiVersion, null) as string;
                         if (!string.IsNullOrEmpty(startExe))
                         {
                             var index = startExe.ToLower().LastIndexOf(@"\nxbin\ugraf.exe");
