@@ -20,7 +20,7 @@ namespace InstallerHelper
                             {
                                 var pathName =
                                     (string)Registry.GetValue(
-                                        $@"HKEY_LOCAL_MACHINE\{@"SOFTWARE\CoCreate\SolidDesigner"}\{subKeyName}",
+                                        $@"HKEY_LOCAL_MACHINE\SOFTWARE\CoCreate\SolidDesigner\{subKeyName}",
                                         "PathName", "");
                                 if (!String.IsNullOrEmpty(pathName))
                                 {
