@@ -16,9 +16,9 @@ namespace Elysium.ApplicationIntegrator
             if (cadId == "114") cadPostfix = "NX";
             else if (cadId == "117") cadPostfix = "CatiaV5";
 
-            bool powerShellEnabled = ChannelServices.RegisteredChannels.All(
+            bool noClientChannel = ChannelServices.RegisteredChannels.All(
                 channel => channel.GetType() != typeof(IpcClientChannel));
-            if (powerShellEnabled)
+            if (noClientChannel)
             {
                 ChannelServices.RegisterChannel(new IpcClientChannel(), true);
             }

@@ -46,9 +46,9 @@ namespace Elysium.ApplicationIntegrator
 
         public static IpcRemoteObject GetRemoteObject(string name)
         {
-            bool powerShellEnabled = ChannelServices.RegisteredChannels.All(
+            bool noClientChannel = ChannelServices.RegisteredChannels.All(
                 channel => channel.GetType() != typeof(IpcClientChannel));
-            if (powerShellEnabled)
+            if (noClientChannel)
             {
                 ChannelServices.RegisterChannel(new IpcClientChannel(), true);
             }
