@@ -131,7 +131,7 @@ namespace Elysium.ApplicationIntegrator
 
             // read UseAsfalisFeature from the current user first, then from the local machine
             string flagsRegKeyPath = string.Format(@"SOFTWARE\{0}\{1}\Flags", Company, installation.ProductName);
-            var isRootValueFound = false;
+            var isCurrentUserValueFound = false;
             var hkcu = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(flagsRegKeyPath);
             if (hkcu != null)
             {
@@ -140,10 +140,10 @@ namespace Elysium.ApplicationIntegrator
                 if (hkcuValue != null)
                 {
                     installation.IsAsfalisFeatureEnabled = hkcuValue == "1";
-                    isRootValueFound = true;
+                    isCurrentUserValueFound = true;
                 }
             }
-            if (!isRootValueFound)
+            if (!isCurrentUserValueFound)
             {
                 var hklm = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(flagsRegKeyPath);
                 if (hklm != null)
