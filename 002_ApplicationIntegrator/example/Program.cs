@@ -32,7 +32,7 @@ namespace Elysium.ApplicationIntegrator.Example
                 return 1;
             }
 
-            // 1. products in the registry
+            // products in the registry
             string root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Elysium");
             Seed(root);
             AdtInstallation.Initialize();
@@ -49,7 +49,7 @@ namespace Elysium.ApplicationIntegrator.Example
             var diffViewer = ModelViewerHelper.GetLatestInstalledDiffViewer();
             Console.WriteLine("Diff Viewer {0}: {1}", diffViewer.ProductVersion.ProductVersionString, diffViewer.ExecutablePath);
 
-            // 3. the IPC command queue: served here, filled by two other processes
+            // the IPC command queue: served here, filled by two other processes
             var queue = new IpcRemoteObject();
             var channel = IpcRemoteObject.CreateServerChannel("ApplicationIntegratorExample");
             ChannelServices.RegisterChannel(channel, false);
