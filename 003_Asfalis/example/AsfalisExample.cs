@@ -6,7 +6,7 @@ using Asfalis.Model;
 using Asfalis.Model.AsfalisConfigSetting;
 using Asfalis.Model.ExecutorService;
 
-class Job3
+class AsfalisExample
 {
     static void Main()
     {
