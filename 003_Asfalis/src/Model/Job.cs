@@ -102,9 +102,9 @@ namespace Asfalis.Model
         {
             var guid = Guid.NewGuid().ToString();
 
-            return GenerateSesssionIdFromGuid(guid);
+            return GenerateSessionIdFromGuid(guid);
         }
-        internal static string GenerateSesssionIdFromGuid(string guid)
+        internal static string GenerateSessionIdFromGuid(string guid)
         {
             var counterDate = DateTime.Now;
             var useDate = DateTime.Parse("2014/11/1");

@@ -157,16 +157,16 @@ namespace Asfalis.Model.AdcSetting
                         {
                             label = ngxOptionCad.Name[lang];
                         }
-                        string interleName = ngxOptionCad.InternalName["en"];
+                        string internalName = ngxOptionCad.InternalName["en"];
                         if (ngxOptionCad.InternalName.ContainsKey(lang))
                         {
-                            interleName = ngxOptionCad.InternalName[lang];
+                            internalName = ngxOptionCad.InternalName[lang];
                         }
                         CadListItem cadListItem = new CadListItem()
                         {
                             Id = ngxOptionCad.Id,
                             Name = label,
-                            InternalName = interleName,
+                            InternalName = internalName,
                             OutputPartExtension = ngxOptionCad.OutputPartExtension
                         };
                         if (ngxOptionCad.Extension != null)
@@ -189,12 +189,12 @@ namespace Asfalis.Model.AdcSetting
                 {
                     foreach (NgxOption.Service ngxOptionService in ngxOption.ServiceList)
                     {
-                        foreach (Component componentType in controllerSetting.ComponentList.Components)
+                        foreach (Component component in controllerSetting.ComponentList.Components)
                         {
-                            if (componentType.Key == ngxOptionService.Type)
+                            if (component.Key == ngxOptionService.Type)
                             {
                                 bool added = false;
-                                foreach (ComponentType addedComponentType in componentType.TypeList.Types)
+                                foreach (ComponentType addedComponentType in component.TypeList.Types)
                                 {
                                     if (addedComponentType.ComponentName == ngxOptionService.Id)
                                     {
@@ -221,7 +221,7 @@ namespace Asfalis.Model.AdcSetting
                                         }
                                     };
                                     MergeParametersFromNgxOption(ngxOptionService, componentTypeToAdd.ParamList, lang);
-                                    componentType.TypeList.Types.Add(componentTypeToAdd);
+                                    component.TypeList.Types.Add(componentTypeToAdd);
                                 }
                             }
                         }
@@ -294,11 +294,11 @@ namespace Asfalis.Model.AdcSetting
         public void OnDeserialized()
         {
             // Comma-Separated Values Format List View for Display Setting
-            foreach (var componentType in this.ComponentList.Components)
+            foreach (var component in this.ComponentList.Components)
             {
-                foreach (var component in componentType.TypeList.Types)
+                foreach (var componentType in component.TypeList.Types)
                 {
-                    foreach (var param in component.ParamList.Params)
+                    foreach (var param in componentType.ParamList.Params)
                     {
                         if (!string.IsNullOrEmpty(param.Value))
                         {

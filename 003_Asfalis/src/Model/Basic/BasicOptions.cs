@@ -26,11 +26,11 @@ namespace Asfalis.Model.Basic
         {
             BasicOptions basicOptions = null;
             // Modelリストにキャッシュが存在する場合はそれを返す
-            string m = cad + step + lang;
+            string cacheKey = cad + step + lang;
 
-            if (_basicOptionMap.ContainsKey(m))
+            if (_basicOptionMap.ContainsKey(cacheKey))
             {
-                return _basicOptionMap[m];
+                return _basicOptionMap[cacheKey];
             }
 
             // ファイル読み込み
@@ -42,7 +42,7 @@ namespace Asfalis.Model.Basic
                     var xmlString = File.ReadAllText(xmlPath);
                     XmlSerializer ser = new XmlSerializer(typeof(BasicOptions));
                     basicOptions = (BasicOptions)ser.Deserialize(new StringReader(xmlString));
-                    _basicOptionMap.Add(m, basicOptions);
+                    _basicOptionMap.Add(cacheKey, basicOptions);
                 }
             }
             catch (Exception ex)
