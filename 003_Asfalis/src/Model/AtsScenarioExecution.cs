@@ -87,7 +87,7 @@ namespace Asfalis.Model
             Directory.CreateDirectory(Path.Combine(AtsUploadFileServerPath, directoryName));
             foreach (var file in files)
             {
-                File.Copy(Path.Combine(dir, file), Path.Combine(Path.Combine(AtsUploadFileServerPath, directoryName, file)), true);
+                File.Copy(Path.Combine(dir, file), Path.Combine(AtsUploadFileServerPath, directoryName, file), true);
             }
 
             var jobLotId = JobLotId;
