@@ -35,7 +35,7 @@ namespace Asfalis.Model
 
         public static AtsScenarioExecutionResult LoadResultFromWorkingDirectory(string workingDirectory)
         {
-            var resultPath = Path.Combine(workingDirectory, "ats_scenario_result.json");
+            var resultPath = Path.Combine(workingDirectory, AtsScenarioExecution.ResultFileName);
             return Deserialize(resultPath);
         }
     }

@@ -76,7 +76,7 @@ namespace Asfalis.Model
         /// <returns>Loaded conversion result</returns>
         public static ScriptExecutionResult LoadResultFromWorkingDirectory(string workingDirectory)
         {
-            return Deserialize(Path.Combine(workingDirectory, "run_scenario_result.json"));
+            return Deserialize(Path.Combine(workingDirectory, ScriptExecution.ResultFileName));
         }
         /// <summary>
         /// Result save
@@ -84,7 +84,7 @@ namespace Asfalis.Model
         /// <param name="workingDirectory">Working folder</param>
         public void Save(string workingDirectory)
         {
-            File.WriteAllText(Path.Combine(workingDirectory, "run_scenario_result.json"), JsonConvert.SerializeObject(this, Formatting.Indented));
+            File.WriteAllText(Path.Combine(workingDirectory, ScriptExecution.ResultFileName), JsonConvert.SerializeObject(this, Formatting.Indented));
         }
 
         private bool IsNeedRename(string newPath)
