@@ -23,8 +23,8 @@ namespace Elysium.AsfalisProc.Model
                         {
                             if (cadConfig.CadVersion == openWithCadOption.ElVersion)
                             {
-                                var ex = new Elysium.AsfalisLite.ViewModel.OutputResult.CadViewModel(cadConfigurationList, cadConfig, preference, Logger, openWithCadOption.FilePath);
-                                ex.StartImpl(openWithCadOption.FilePath);
+                                var cadViewModel = new Elysium.AsfalisLite.ViewModel.OutputResult.CadViewModel(cadConfigurationList, cadConfig, preference, Logger, openWithCadOption.FilePath);
+                                cadViewModel.StartImpl(openWithCadOption.FilePath);
                             }
                         }
                     }
@@ -32,8 +32,8 @@ namespace Elysium.AsfalisProc.Model
                 //バージョン非依存
                 if (openWithCadOption.ToolType == "expdq")
                 {
-                    var ex = new Elysium.AsfalisLite.ViewModel.OutputResult.CadViewModel(null, null, preference, Logger, null);
-                    ex.StartImpl(openWithCadOption.FilePath);
+                    var cadViewModel = new Elysium.AsfalisLite.ViewModel.OutputResult.CadViewModel(null, null, preference, Logger, null);
+                    cadViewModel.StartImpl(openWithCadOption.FilePath);
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace Elysium.AsfalisProc.Model
         /// <param name="parameter"></param>
         public override void Execute(object parameter)
         {
-            var ngxEpcConnector = new Elysium.AsfalisLite.NgxConnector();
+            var ngxConnector = new Elysium.AsfalisLite.NgxConnector();
             string sourceCadViewPath = null;
             
             if (!string.IsNullOrEmpty(Option.TargetPathList) && System.IO.File.Exists(Option.TargetPathList))
@@ -43,7 +43,7 @@ namespace Elysium.AsfalisProc.Model
             }
 
             var runScenarioOption = new Elysium.AsfalisLite.Model.RunScenarioOption(inputPath, sourceCadViewPath, Option.ScenarioPath, Option.ScenarioLabel, Option.AdditionalArgs, Option.OutputDirPath, Option.OutputFilePath, addParameter);
-            ngxEpcConnector.RunScenarioImpl(runScenarioOption, Option.UILessMode);
+            ngxConnector.RunScenarioImpl(runScenarioOption, Option.UILessMode);
         }
     }
 }
