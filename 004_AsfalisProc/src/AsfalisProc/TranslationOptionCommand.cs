@@ -33,7 +33,7 @@ namespace Elysium.AsfalisProc.Model
             var asfalisConfiguration = preference.AsfalisConfiguration;
             //入力CAD、出力CADのファイルタイプリスト
             var fromFileTypeItems = Elysium.AsfalisLite.Model.FileType.CreateInputFileTypeList(asfalisConfiguration).FindAll(fileType => fileType.CadId == Option.FromCadId); //from側リストの作成
-            var toFileTypeItems = Elysium.AsfalisLite.Model.FileType.CreateInputFileTypeList(asfalisConfiguration).FindAll(fileType => fileType.CadId == Option.ToCadId); ;      //to側リストの作成
+            var toFileTypeItems = Elysium.AsfalisLite.Model.FileType.CreateInputFileTypeList(asfalisConfiguration).FindAll(fileType => fileType.CadId == Option.ToCadId);        //to側リストの作成
             //入力ファイルグループ
             var fromPreviewViewModel = string.IsNullOrEmpty(Option.InputFilePath) ? null : new Elysium.AsfalisLite.ViewModel.FileAndFileTypeViewModel(preference.CadConfigurationListList, fromFileTypeItems, userInteraction, false, asfalisConfiguration, preference.AsfalisModuleDirectory, null, true, null, true);
             //出力ファイルグループ
