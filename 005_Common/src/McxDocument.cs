@@ -273,9 +273,8 @@ namespace Elysium.ComponentLib
             }
 
             // add reference component or extra component
-            foreach (XmlNode componentNode in componentNodeList)
+            foreach (XmlElement componentElem in componentNodeList)
             {
-                var componentElem = (XmlElement)componentNode;
                 string name = componentElem.GetAttribute("Name");
                 string type = componentElem.GetAttribute("Type");
 
