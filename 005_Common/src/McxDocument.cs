@@ -610,8 +610,8 @@ namespace Elysium.ComponentLib
                         }
                     }
 
-                    var allParentPartsSuppressed = suppressedPartNumberList.Count == suppressedPreviousConfigList.Count;
-                    var allParentPartsConfigured = suppressedPartNumberList.Count == suppressedConfigList.Count;
+                    var hasPreviousConfigNames = suppressedPartNumberList.Count == suppressedPreviousConfigList.Count;
+                    var hasConfigNames = suppressedPartNumberList.Count == suppressedConfigList.Count;
                     for (int i = 0; i < suppressedPartNumberList.Count; i++)
                     {
                         var suppressedChildFilePath = suppressedPartNumberList[i];
@@ -619,16 +619,16 @@ namespace Elysium.ComponentLib
                         if (!sourceCadFilePathToComponent.Keys.Contains(suppressedChildFilePath))
                         {
                             var previousConfigName = "";
-                            if (allParentPartsSuppressed)
+                            if (hasPreviousConfigNames)
                             {
                                 previousConfigName = suppressedPreviousConfigList[i];
                             }
                             var targetConfigName = "";
-                            if (allParentPartsConfigured)
+                            if (hasConfigNames)
                             {
                                 targetConfigName = suppressedConfigList[i];
                             }
-                            var suppressedComponent = new Component.SuppressedComponent(suppressedChildFilePath, previousConfigName, allParentPartsSuppressed, targetConfigName);
+                            var suppressedComponent = new Component.SuppressedComponent(suppressedChildFilePath, previousConfigName, hasPreviousConfigNames, targetConfigName);
                             component.SuppressedChildren.Add(suppressedComponent);
                         }
                     }
