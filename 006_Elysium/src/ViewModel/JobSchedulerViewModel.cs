@@ -253,8 +253,8 @@ namespace Elysium.JobScheduler.ViewModel
                     _preferenceCommandViewModel = new CommandViewModel(PreferenceCommandDisplayName,
                                                                        new RelayCommand(param =>
                                                                                         {
-                                                                                            var credentialLoginViewModel = new NgxConnector();
-                                                                                            credentialLoginViewModel.ShowPreference();
+                                                                                            var connector = new NgxConnector();
+                                                                                            connector.ShowPreference();
                                                                                         },
                                                                                         param => !NgxConnector.GetPreference().ApplicationConfiguration.DisableApplicationSetting));
                 }
