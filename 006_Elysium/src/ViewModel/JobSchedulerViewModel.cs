@@ -898,7 +898,7 @@ namespace Elysium.JobScheduler.ViewModel
                             }
                             else
                             {
-                                if (translationViewModel.CadToCadTranslation.ReaderCadId == "195")
+                                if (translationViewModel.CadToCadTranslation.ReaderCadId == CadId.CatiaV6_Xcad)
                                 {
                                     if (!translationViewModel.StartOnMemoryReader(tracking, "", out var errorMessage))
                                     {
