@@ -253,8 +253,8 @@ namespace Elysium.JobScheduler.ViewModel
                     _preferenceCommandViewModel = new CommandViewModel(PreferenceCommandDisplayName,
                                                                        new RelayCommand(param =>
                                                                                         {
-                                                                                            var credentialLoginViewModel = new NgxConnector();
-                                                                                            credentialLoginViewModel.ShowPreference();
+                                                                                            var connector = new NgxConnector();
+                                                                                            connector.ShowPreference();
                                                                                         },
                                                                                         param => !NgxConnector.GetPreference().ApplicationConfiguration.DisableApplicationSetting));
                 }
@@ -898,7 +898,7 @@ namespace Elysium.JobScheduler.ViewModel
                             }
                             else
                             {
-                                if (translationViewModel.CadToCadTranslation.ReaderCadId == "195")
+                                if (translationViewModel.CadToCadTranslation.ReaderCadId == CadId.CatiaV6_Xcad)
                                 {
                                     if (!translationViewModel.StartOnMemoryReader(tracking, "", out var errorMessage))
                                     {
