@@ -26,10 +26,10 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 Environment.Exit(-1000);
             }
 
-            this.Text = this.Modeless.GetTitleText();
+            this.Text = this.Mode.GetTitleText();
             this.button_OK.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "OkBtn");
             this.button_Skip.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "SkipBtn");
-            this.button_Cancel.Text = this.Modeless.GetCancelText();
+            this.button_Cancel.Text = this.Mode.GetCancelText();
             this.button_Retry.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "RetryBtn");
             this.checkBox_useImage.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "CheckBoxUseThisImage");
             this.button_Previous.Text = EsLib.LoadString("Standard", "Dialog", "Previous");
@@ -83,8 +83,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
             string GetTitleText();
             string GetCancelText();
-            string GetOKConfilmMessage();
-            string GetCancelCongirmMessage();
+            string GetOKConfirmMessage();
+            string GetCancelConfirmMessage();
 
             void CheckMultiPlaneMode();
 
@@ -136,12 +136,12 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 return EsLib.LoadString("Standard", "Dialog", "Cancel");
             }
 
-            public string GetOKConfilmMessage()
+            public string GetOKConfirmMessage()
             {
                 return EsLib.LoadString("PointCloud", "ImageSelectDialog", "OkConfirmMessage");
             }
 
-            public string GetCancelCongirmMessage()
+            public string GetCancelConfirmMessage()
             {
                 return EsLib.LoadString("PointCloud", "ImageSelectDialog", "CancelConfirmMessage");
             }
@@ -213,12 +213,12 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 return EsLib.LoadString("PointCloud", "ImageSelectDialog", "AbortBtn");
             }
 
-            public string GetOKConfilmMessage()
+            public string GetOKConfirmMessage()
             {
                 return EsLib.LoadString("PointCloud", "ImageSelectDialog", "OkConfirmMessageForTexture");
             }
 
-            public string GetCancelCongirmMessage()
+            public string GetCancelConfirmMessage()
             {
                 return EsLib.LoadString("PointCloud", "ImageSelectDialog", "CancelConfirmMessageForTexture");
             }
@@ -283,7 +283,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 
         private bool ExitOK { get; set; }
-        private ModeInterface Modeless { get; set; }
+        private ModeInterface Mode { get; set; }
 
         private bool LoadConfig()
         {
@@ -293,17 +293,17 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 Form_ImageSelector.ConfigKey.ImageSelectorMode, ref selectorMode, Program.PtCsLibIniPath);
 
             // ここでTextureかInpaintのIf-elseを書いてインスタンスを生成し,
-            // Modelessに代入する.
-            // 以後はModelessを経由してImageSelectorの表示, listView_SelectImage.SelectedIndexChanged,
+            // Modeに代入する.
+            // 以後はModeを経由してImageSelectorの表示, listView_SelectImage.SelectedIndexChanged,
             // button_OK_Click, button_Cancel_Click の処理を使い分ける.
             ImageSelectorMode mode = (ImageSelectorMode)int.Parse(selectorMode);
             if (mode == ImageSelectorMode.SelectorForInpaint)
             {
-                this.Modeless = new Inpaint();
+                this.Mode = new Inpaint();
             }
             else if (mode == ImageSelectorMode.SelectorForTexture)
             {
-                this.Modeless = new Texture();
+                this.Mode = new Texture();
             }
             else
             {
@@ -323,7 +323,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             {
                 return false;
             }
-            this.Modeless.CheckMultiPlaneMode();
+            this.Mode.CheckMultiPlaneMode();
             return true;
         }
 
@@ -472,30 +472,30 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
             foreach (Image image in this.LoadedImages)
             {
-                imageList.Images.Add(this.Modeless.ResizeImageForImageList(image));
+                imageList.Images.Add(this.Mode.ResizeImageForImageList(image));
             }
             this.listView_SelectImage.LargeImageList = imageList;
 
             for (int i = 0; i < this.LoadedImages.Count; i++)
             {
-                this.listView_SelectImage.Items.Add(this.Modeless.CreateListViewItem(i));
+                this.listView_SelectImage.Items.Add(this.Mode.CreateListViewItem(i));
             }
 
             pictureBox_SelectedImage.Image = this.LoadedImages[this.SelectedImageIndex];
 
-            this.button_Skip.Visible = this.Modeless.IsVisibleSkipButton();
-            if (!this.Modeless.IsVisibleSkipButton()) // スキップボタンが非表示の場合
+            this.button_Skip.Visible = this.Mode.IsVisibleSkipButton();
+            if (!this.Mode.IsVisibleSkipButton()) // スキップボタンが非表示の場合
             {
                 // OK Buttonの出力座標をずらす。
                 this.button_OK.Location = this.button_Skip.Location;
             }
 
-            this.button_Retry.Visible = this.Modeless.IsVisibleRetryButton();
+            this.button_Retry.Visible = this.Mode.IsVisibleRetryButton();
 
             this.checkBox_useImage.Checked = this.LoadedUseImage[this.SelectedImageIndex];
-            this.checkBox_useImage.Visible = this.Modeless.IsVisibleCheckBox_useImage();
+            this.checkBox_useImage.Visible = this.Mode.IsVisibleCheckBox_useImage();
 
-            this.checkBox_ApplyAll.Visible = this.Modeless.IsVisibleCheckBox_ApplyAll();
+            this.checkBox_ApplyAll.Visible = this.Mode.IsVisibleCheckBox_ApplyAll();
         }
         private int SelectedImageIndex;
 
@@ -554,11 +554,11 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
         private void UpdateWindowState()
         {
-            timer1.Enabled = this.Modeless.IsEnableTimer(LoadedImages.Count);
+            timer1.Enabled = this.Mode.IsEnableTimer(LoadedImages.Count);
 
-            this.label1.Visible = this.Modeless.IsVisibleControl_label1(LoadedImages.Count);
+            this.label1.Visible = this.Mode.IsVisibleControl_label1(LoadedImages.Count);
 
-            this.Modeless.UpdateUseList(this.LoadedUseImage, this.SelectedImageIndex);
+            this.Mode.UpdateUseList(this.LoadedUseImage, this.SelectedImageIndex);
 
             checkBox_useImage.Checked = this.LoadedUseImage[this.SelectedImageIndex];
 
@@ -601,7 +601,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
         private void button_Retry_Click(object sender, EventArgs e)
         {
             // スキップが不可能な場合(インペイントモードの場合)はスキップボタンが非表示。
-            if (this.Modeless.IsVisibleSkipButton())
+            if (this.Mode.IsVisibleSkipButton())
             {
                 string msg = EsLib.LoadString("PointCloud", "ImageSelectDialog", "RetryConfirmMessage");
                 string cap = EsLib.LoadString("PointCloud", "ImageSelectDialog", "RetryConfirmCaption");
@@ -621,7 +621,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
         private void button_Skip_Click(object sender, EventArgs e)
         {
             // スキップが不可能な場合(インペイントモードの場合)はスキップボタンが非表示。
-            if (this.Modeless.IsVisibleSkipButton())
+            if (this.Mode.IsVisibleSkipButton())
             {
                 string msg = EsLib.LoadString("PointCloud", "ImageSelectDialog", "SkipConfirmMessage");
                 string cap = EsLib.LoadString("PointCloud", "ImageSelectDialog", "SkipConfirmCaption");
@@ -668,20 +668,20 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 Environment.ExitCode = 0;
                 return; // それ以降の処理は無意味
             }
-            bool exitOkVariable = this.ExitOK;
+            bool isExitOK = this.ExitOK;
             this.ExitOK = false;
             // フォームを閉じるときに確認ダイアログを表示する
             string msg = "";
             string cap = "";
-            if (exitOkVariable)
+            if (isExitOK)
             {
                 cap = EsLib.LoadString("PointCloud", "ImageSelectDialog", "OkConfirmCaption");
-                msg = this.Modeless.GetOKConfilmMessage();
+                msg = this.Mode.GetOKConfirmMessage();
             }
             else
             {
                 cap = EsLib.LoadString("PointCloud", "ImageSelectDialog", "CancelConfirmCaption");
-                msg = this.Modeless.GetCancelCongirmMessage();
+                msg = this.Mode.GetCancelConfirmMessage();
             }
             if (MessageBox.Show(msg,
                                 cap,
@@ -692,7 +692,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 e.Cancel = true;
                 return;
             }
-            if (exitOkVariable)
+            if (isExitOK)
             {
                 EsLib.WriteConfig(
                     Form_ImageSelector.ConfigKey.ImageSelectSection,
@@ -761,13 +761,13 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
             foreach (Image image in LoadedImages)
             {
-                imageList.Images.Add(this.Modeless.ResizeImageForImageList(image));
+                imageList.Images.Add(this.Mode.ResizeImageForImageList(image));
             }
             this.listView_SelectImage.LargeImageList = imageList;
 
             for (int i = listView_SelectImage.Items.Count; i < LoadedImages.Count; i++)
             {
-                this.listView_SelectImage.Items.Add(this.Modeless.CreateListViewItem(i));
+                this.listView_SelectImage.Items.Add(this.Mode.CreateListViewItem(i));
             }
         }
     }
