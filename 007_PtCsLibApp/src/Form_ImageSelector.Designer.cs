@@ -25,8 +25,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             this.button_OK = new System.Windows.Forms.Button();
             this.button_Cancel = new System.Windows.Forms.Button();
             this.label_Line = new System.Windows.Forms.Label();
-            this.timer1 = new System.Windows.Forms.Timer(this.components);
-            this.label1 = new System.Windows.Forms.Label();
+            this.timer_AdditionalLoading = new System.Windows.Forms.Timer(this.components);
+            this.label_Loading = new System.Windows.Forms.Label();
             this.button_Skip = new System.Windows.Forms.Button();
             this.checkBox_ApplyAll = new System.Windows.Forms.CheckBox();
             this.button_Retry = new System.Windows.Forms.Button();
@@ -112,21 +112,21 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             this.label_Line.Size = new System.Drawing.Size(640, 2);
             this.label_Line.TabIndex = 7;
             // 
-            // timer1
+            // timer_AdditionalLoading
             // 
-            this.timer1.Interval = 1000;
-            this.timer1.Tick += new System.EventHandler(this.timer1_Tick);
+            this.timer_AdditionalLoading.Interval = 1000;
+            this.timer_AdditionalLoading.Tick += new System.EventHandler(this.timer_AdditionalLoading_Tick);
             // 
-            // label1
+            // label_Loading
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new System.Drawing.Point(199, 465);
-            this.label1.Name = "label1";
-            this.label1.Size = new System.Drawing.Size(117, 12);
-            this.label1.TabIndex = 8;
-            this.label1.Text = "Creating the preview...";
-            this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-            this.label1.Visible = false;
+            this.label_Loading.AutoSize = true;
+            this.label_Loading.Location = new System.Drawing.Point(199, 465);
+            this.label_Loading.Name = "label_Loading";
+            this.label_Loading.Size = new System.Drawing.Size(117, 12);
+            this.label_Loading.TabIndex = 8;
+            this.label_Loading.Text = "Creating the preview...";
+            this.label_Loading.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.label_Loading.Visible = false;
             // 
             // button_Skip
             // 
@@ -170,7 +170,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             this.Controls.Add(this.button_Retry);
             this.Controls.Add(this.checkBox_ApplyAll);
             this.Controls.Add(this.button_Skip);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.label_Loading);
             this.Controls.Add(this.label_Line);
             this.Controls.Add(this.button_Cancel);
             this.Controls.Add(this.button_OK);
@@ -196,8 +196,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
         private System.Windows.Forms.Button button_OK;
         private System.Windows.Forms.Button button_Cancel;
         private System.Windows.Forms.Label label_Line;
-        private System.Windows.Forms.Timer timer1;
-        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Timer timer_AdditionalLoading;
+        private System.Windows.Forms.Label label_Loading;
         private System.Windows.Forms.Button button_Skip;
         private System.Windows.Forms.CheckBox checkBox_ApplyAll;
         private System.Windows.Forms.Button button_Retry;

@@ -34,7 +34,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             this.checkBox_useImage.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "CheckBoxUseThisImage");
             this.button_Previous.Text = EsLib.LoadString("Standard", "Dialog", "Previous");
             this.button_Next.Text = EsLib.LoadString("Standard", "Dialog", "Next");
-            this.label1.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "Loading");
+            this.label_Loading.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "Loading");
             this.checkBox_ApplyAll.Text = EsLib.LoadString("PointCloud", "ImageSelectDialog", "CheckBoxApplyToAll");
 
             InitializeForm();
@@ -72,7 +72,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
         private interface ModeInterface
         {
             bool IsEnableTimer(int LoadedImageCount);
-            bool IsVisibleControl_label1(int LoadedImageCount);
+            bool IsVisibleLabel_Loading(int LoadedImageCount);
 
             bool IsVisibleCheckBox_useImage();
             bool IsVisibleCheckBox_ApplyAll();
@@ -101,7 +101,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 return false;
             }
 
-            public bool IsVisibleControl_label1(int LoadedImageCount)
+            public bool IsVisibleLabel_Loading(int LoadedImageCount)
             {
                 return false;
             }
@@ -178,7 +178,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
                 return LoadedImageCount != MaxImageNumForTexture;
             }
 
-            public bool IsVisibleControl_label1(int LoadedImageCount)
+            public bool IsVisibleLabel_Loading(int LoadedImageCount)
             {
                 return LoadedImageCount != MaxImageNumForTexture;
             }
@@ -554,9 +554,9 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
         private void UpdateWindowState()
         {
-            timer1.Enabled = this.Mode.IsEnableTimer(LoadedImages.Count);
+            timer_AdditionalLoading.Enabled = this.Mode.IsEnableTimer(LoadedImages.Count);
 
-            this.label1.Visible = this.Mode.IsVisibleControl_label1(LoadedImages.Count);
+            this.label_Loading.Visible = this.Mode.IsVisibleLabel_Loading(LoadedImages.Count);
 
             this.Mode.UpdateUseList(this.LoadedUseImage, this.SelectedImageIndex);
 
@@ -717,7 +717,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
             Environment.ExitCode = 100;
         }
 
-        private void timer1_Tick(object sender, EventArgs e)
+        private void timer_AdditionalLoading_Tick(object sender, EventArgs e)
         {
             // 時間経過でリストビュー項目を更新
             AdditionalLoading();
