@@ -598,10 +598,10 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 			string imageInfoFilePath = "";
 			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageInfoFilePathKey, ref imageInfoFilePath, Program.PtCsLibIniPath);
-			string imageFilePath = "";
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageFolderKey, ref imageFilePath, Program.PtCsLibIniPath);
-			string imageOrgFilePath = "";
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.OrgImageFolderKey, ref imageOrgFilePath, Program.PtCsLibIniPath);
+			string imageFolder = "";
+			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageFolderKey, ref imageFolder, Program.PtCsLibIniPath);
+			string imageOrgFolder = "";
+			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.OrgImageFolderKey, ref imageOrgFolder, Program.PtCsLibIniPath);
 			string viewAppPath = "";
 			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppPathKey, ref viewAppPath, Program.PtCsLibIniPath))
 			{
@@ -623,14 +623,14 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				ImageEditApplicationArgs = editAppArgs;
 			}
 
-			var strEnableRotateMenu = 0;
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EnableRotateMenu, ref strEnableRotateMenu, Program.PtCsLibIniPath))
+			var enableRotateMenu = 0;
+			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EnableRotateMenu, ref enableRotateMenu, Program.PtCsLibIniPath))
 			{
-				EnableImageRotateMenu = (strEnableRotateMenu != 0);
+				EnableImageRotateMenu = (enableRotateMenu != 0);
 			}
 
-			ImageDirectory = imageFilePath;
-			ImageOrgDirectory = imageOrgFilePath;
+			ImageDirectory = imageFolder;
+			ImageOrgDirectory = imageOrgFolder;
 			ImageInfoFile = imageInfoFilePath;
 
 			if (string.IsNullOrEmpty(ImageDirectory) || string.IsNullOrEmpty(ImageInfoFile))
@@ -1456,22 +1456,22 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 					foreach (var imageInfo in ImageInfoList)
 					{
 
-						int needFlexRotateValue = 0;
+						int needRotateFlipValue = 0;
 
 						// 回転して最後の状態にするための不足分を算出する
 						if (imageInfo.ActualImageRotateAngle > 0)
 						{
 							// 回転→反転した画像は、同じ角度の回転→反転で元に戻る
-							needFlexRotateValue += (imageInfo.ActualImageFlipState ? imageInfo.ActualImageRotateAngle : 360 - imageInfo.ActualImageRotateAngle) / 90;
+							needRotateFlipValue += (imageInfo.ActualImageFlipState ? imageInfo.ActualImageRotateAngle : 360 - imageInfo.ActualImageRotateAngle) / 90;
 						}
 						// 反転して最後の状態にするための不足分を算出する
 						if (imageInfo.ActualImageFlipState == true)
 						{
-							needFlexRotateValue += 4;
+							needRotateFlipValue += 4;
 						}
-						if (needFlexRotateValue > 0)
+						if (needRotateFlipValue > 0)
 						{
-							if (RotateFlipImage((RotateFlipType)needFlexRotateValue, imageInfo) == false)
+							if (RotateFlipImage((RotateFlipType)needRotateFlipValue, imageInfo) == false)
 							{
 								//　回転処理に失敗した時は、回転角度情報初期化を行わないように、閉じるのを中止する
 								e.Cancel = true;
@@ -1579,14 +1579,14 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			}
 
 			// サムネイル更新対象を取得する
-			var updateImageInfo2 = UpdateThumbnailList.FirstOrDefault();
-			if (updateImageInfo2 != null)
+			var nextUpdateImageInfo = UpdateThumbnailList.FirstOrDefault();
+			if (nextUpdateImageInfo != null)
 			{
 				// サムネイル更新
 				UpdateThumbnailBaseThread = new Thread(UpdateThumbnailBaseThreadFunc);
-				UpdateThumbnailBaseImageInfo = updateImageInfo2;
+				UpdateThumbnailBaseImageInfo = nextUpdateImageInfo;
 
-				UpdateThumbnailBaseThread.Start(updateImageInfo2);
+				UpdateThumbnailBaseThread.Start(nextUpdateImageInfo);
 
 				return;
 			}
