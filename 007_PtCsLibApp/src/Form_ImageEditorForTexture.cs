@@ -1234,7 +1234,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				catch
 				{
 					// 回転済みの画像を元に戻し、実画像の状態を揃える（反転を含む操作はそれ自身で戻る）
-					var undoType = (int)rotateFlipType >= (int)RotateFlipType.RotateNoneFlipX ? rotateFlipType : (RotateFlipType)((4 - (int)rotateFlipType) % 4);
+					var undoType = rotateFlipType >= RotateFlipType.RotateNoneFlipX ? rotateFlipType : (RotateFlipType)((4 - (int)rotateFlipType) % 4);
 					foreach (string rotatedImageName in rotatedImageList)
 					{
 						using (Image rotatedImage = Image.FromStream(new MemoryStream(File.ReadAllBytes(rotatedImageName))))
@@ -1304,7 +1304,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						imageInfo.Flip();
 					}
 
-					imageInfo.SetRotateAngle((int)(rotate % (int)RotateFlipType.RotateNoneFlipX) * 90);
+					imageInfo.SetRotateAngle((rotate % (int)RotateFlipType.RotateNoneFlipX) * 90);
 				}
 			}
 		}
