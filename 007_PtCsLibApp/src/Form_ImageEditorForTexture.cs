@@ -260,7 +260,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 				if (needsFlip)
 				{
-					type += 4;      // FlipNone=0, FlipX=4
+					type += (int)RotateFlipType.RotateNoneFlipX;      // FlipNone=0, FlipX=4
 				}
 
 				return (RotateFlipType)type;
@@ -1467,7 +1467,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						// 反転して最後の状態にするための不足分を算出する
 						if (imageInfo.ActualImageFlipState == true)
 						{
-							needRotateFlipValue += 4;
+							needRotateFlipValue += (int)RotateFlipType.RotateNoneFlipX;
 						}
 						if (needRotateFlipValue > 0)
 						{
