@@ -166,10 +166,10 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				var section = ConfigKey.ImageSectionBase + imageID.ToString();
 
 				var simpleImageName = "";
-				Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(section, ConfigKey.SimpleImagePathKey, ref simpleImageName, textureImageInfoFilePath);
+				EsLib.ReadConfig(section, ConfigKey.SimpleImagePathKey, ref simpleImageName, textureImageInfoFilePath);
 
 				var detailImageName = "";
-				Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(section, ConfigKey.DetailImagePathKey, ref detailImageName, textureImageInfoFilePath);
+				EsLib.ReadConfig(section, ConfigKey.DetailImagePathKey, ref detailImageName, textureImageInfoFilePath);
 
 				ImageID = imageID;
 				SimpleImageFilePath = imageDirectory + Path.DirectorySeparatorChar + simpleImageName;
@@ -417,33 +417,33 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			}
 
 			// 言語対応.
-			this.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "Title");
-			button_OK.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkBtn");
-			button_Cancel.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("Standard", "Dialog", "Cancel");
+			this.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "Title");
+			button_OK.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkBtn");
+			button_Cancel.Text = EsLib.LoadString("Standard", "Dialog", "Cancel");
 
-			toolStripButton_LaunchViewer.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewer");
-			toolStripButton_LaunchViewer.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerTooltip");
-			toolStripMenuItem_Viewer_Simple.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerSimple");
-			toolStripMenuItem_Viewer_Detail.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerDetail");
+			toolStripButton_LaunchViewer.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewer");
+			toolStripButton_LaunchViewer.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerTooltip");
+			toolStripMenuItem_Viewer_Simple.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerSimple");
+			toolStripMenuItem_Viewer_Detail.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuViewerDetail");
 
-			toolStripButton_LaunchEditor.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEdit");
-			toolStripButton_LaunchEditor.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditTooltip");
-			toolStripMenuItem_Editor_Simple.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimple");
-			toolStripMenuItem_Editor_Simple.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleTooltip");
-			toolStripMenuItem_Editor_SimpleAndDetail.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleAndDetail");
-			toolStripMenuItem_Editor_SimpleAndDetail.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleAndDetailTooltip");
-			toolStripMenuItem_Editor_Detail.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditDetail");
-			toolStripMenuItem_Editor_Detail.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditDetailTooltip");
+			toolStripButton_LaunchEditor.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEdit");
+			toolStripButton_LaunchEditor.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditTooltip");
+			toolStripMenuItem_Editor_Simple.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimple");
+			toolStripMenuItem_Editor_Simple.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleTooltip");
+			toolStripMenuItem_Editor_SimpleAndDetail.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleAndDetail");
+			toolStripMenuItem_Editor_SimpleAndDetail.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditSimpleAndDetailTooltip");
+			toolStripMenuItem_Editor_Detail.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditDetail");
+			toolStripMenuItem_Editor_Detail.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuEditDetailTooltip");
 
-			toolStripDropDownButton_Rotate.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotate");
-			toolStripMenuItem_RotateRight90.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotateRight90");
-			toolStripMenuItem_RotateRight90.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotateRight90Tooltip");
-			toolStripMenuItem_FlipHorizontal.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipHorizontal");
-			toolStripMenuItem_FlipHorizontal.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipHorizontalTooltip");
-			toolStripMenuItem_FlipVertical.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipVertical");
-			toolStripMenuItem_FlipVertical.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipVerticalTooltip");
+			toolStripDropDownButton_Rotate.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotate");
+			toolStripMenuItem_RotateRight90.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotateRight90");
+			toolStripMenuItem_RotateRight90.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuRotateRight90Tooltip");
+			toolStripMenuItem_FlipHorizontal.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipHorizontal");
+			toolStripMenuItem_FlipHorizontal.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipHorizontalTooltip");
+			toolStripMenuItem_FlipVertical.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipVertical");
+			toolStripMenuItem_FlipVertical.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuFlipVerticalTooltip");
 
-			toolStripButton_Setting.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuSetting");
+			toolStripButton_Setting.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ToolbarMenuSetting");
 
 			// TextureImage情報の読み込み
 			imageList_TextureImage.ImageSize = new Size(ThumbnailWidth, ThumbnailHeight);
@@ -452,7 +452,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			ImageInfoList = new List<ImageInfo>();
 
 			int totalImageCount = 0;
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.ImageInfoSection, ConfigKey.TextureNumKey, ref totalImageCount, ImageInfoFile);
+			EsLib.ReadConfig(ConfigKey.ImageInfoSection, ConfigKey.TextureNumKey, ref totalImageCount, ImageInfoFile);
 			for (int i = 0; i < totalImageCount; i++)
 			{
 				ImageInfoList.Add(new ImageInfo(ImageInfoFile, i, ImageDirectory));
@@ -597,34 +597,34 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			ImageInfoFile = "";
 
 			string imageInfoFilePath = "";
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageInfoFilePathKey, ref imageInfoFilePath, Program.PtCsLibIniPath);
+			EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageInfoFilePathKey, ref imageInfoFilePath, Program.PtCsLibIniPath);
 			string imageFolder = "";
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageFolderKey, ref imageFolder, Program.PtCsLibIniPath);
+			EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ImageFolderKey, ref imageFolder, Program.PtCsLibIniPath);
 			string imageOrgFolder = "";
-			Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.OrgImageFolderKey, ref imageOrgFolder, Program.PtCsLibIniPath);
+			EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.OrgImageFolderKey, ref imageOrgFolder, Program.PtCsLibIniPath);
 			string viewAppPath = "";
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppPathKey, ref viewAppPath, Program.PtCsLibIniPath))
+			if (EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppPathKey, ref viewAppPath, Program.PtCsLibIniPath))
 			{
 				ImageViewApplicationPath = viewAppPath;
 			}
 			var viewAppArgs = "";
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppArgsKey, ref viewAppArgs, Program.PtCsLibIniPath))
+			if (EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppArgsKey, ref viewAppArgs, Program.PtCsLibIniPath))
 			{
 				ImageViewApplicationArgs = viewAppArgs;
 			}
 			string editAppPath = "";
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EditAppPathKey, ref editAppPath, Program.PtCsLibIniPath))
+			if (EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EditAppPathKey, ref editAppPath, Program.PtCsLibIniPath))
 			{
 				ImageEditApplicationPath = editAppPath;
 			}
 			var editAppArgs = "";
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EditAppArgsKey, ref editAppArgs, Program.PtCsLibIniPath))
+			if (EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EditAppArgsKey, ref editAppArgs, Program.PtCsLibIniPath))
 			{
 				ImageEditApplicationArgs = editAppArgs;
 			}
 
 			var enableRotateMenu = 0;
-			if (Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EnableRotateMenu, ref enableRotateMenu, Program.PtCsLibIniPath))
+			if (EsLib.ReadConfig(ConfigKey.TextureImageEditSection, ConfigKey.EnableRotateMenu, ref enableRotateMenu, Program.PtCsLibIniPath))
 			{
 				EnableImageRotateMenu = (enableRotateMenu != 0);
 			}
@@ -911,8 +911,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 							}
 							catch
 							{
-								string err_msg = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCannotStartApplication");
-								string capt = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+								string err_msg = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCannotStartApplication");
+								string capt = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 								MessageBox.Show(err_msg, capt, MessageBoxButtons.OK, MessageBoxIcon.Error);
 							}
 						}
@@ -984,8 +984,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				}
 				catch
 				{
-					string err_msg = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCannotStartApplication");
-					string capt = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+					string err_msg = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCannotStartApplication");
+					string capt = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 					MessageBox.Show(err_msg, capt, MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 			}
@@ -1123,8 +1123,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				return;
 			}
 
-			string message = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "UndoConfirmMessage");
-			string caption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "UndoConfirmCaption");
+			string message = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "UndoConfirmMessage");
+			string caption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "UndoConfirmCaption");
 			if (MessageBox.Show(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
 			{
 				return;
@@ -1169,8 +1169,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				if (!File.Exists(orgPath))
 				{
 					// 存在しないときのエラー
-					string errorMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorNotFoundInitImage") + " " + textureFileName;
-					string errorCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+					string errorMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorNotFoundInitImage") + " " + textureFileName;
+					string errorCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 					MessageBox.Show(errorMessage, errorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 					continue;
@@ -1183,8 +1183,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				catch
 				{
 					// 失敗した（使用中）しているときはそれをエラーでみせる
-					string errorMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + textureFileName;
-					string errorCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+					string errorMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + textureFileName;
+					string errorCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 					MessageBox.Show(errorMessage, errorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 					continue;
@@ -1244,10 +1244,10 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 						}
 					}
 
-					errorMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + imageName;
+					errorMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + imageName;
 					if (showErrorMessage == true)
 					{
-						string errorCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+						string errorCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 						MessageBox.Show(errorMessage, errorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					}
 
@@ -1291,8 +1291,8 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 					}
 					catch
 					{
-						string errorMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + imageInfo.ImageName;
-						string errorCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+						string errorMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorFailedToEdit") + " " + imageInfo.ImageName;
+						string errorCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 						MessageBox.Show(errorMessage, errorCaption, MessageBoxButtons.OK, MessageBoxIcon.Error);
 
 						continue;
@@ -1329,13 +1329,13 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 					ImageEditApplicationPath = form.EditorAppPath;
 					ImageEditApplicationArgs = form.EditorAppArgs;
 
-					Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig
+					EsLib.WriteConfig
 						(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppPathKey, ImageViewApplicationPath, Program.PtCsLibIniPath);
-					Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig
+					EsLib.WriteConfig
 						(ConfigKey.TextureImageEditSection, ConfigKey.ViewAppArgsKey, ImageViewApplicationArgs, Program.PtCsLibIniPath);
-					Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig
+					EsLib.WriteConfig
 						(ConfigKey.TextureImageEditSection, ConfigKey.EditAppPathKey, ImageEditApplicationPath, Program.PtCsLibIniPath);
-					Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig
+					EsLib.WriteConfig
 						(ConfigKey.TextureImageEditSection, ConfigKey.EditAppArgsKey, ImageEditApplicationArgs, Program.PtCsLibIniPath);
 				}
 			}
@@ -1428,13 +1428,13 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 			string queryCaption = "";
 			if (isExitOK)
 			{
-				queryMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkConfirmMessage");
-				queryCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkConfirmCaption");
+				queryMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkConfirmMessage");
+				queryCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "OkConfirmCaption");
 			}
 			else
 			{
-				queryMessage = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "CancelConfirmMessage");
-				queryCaption = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "CancelConfirmCaption");
+				queryMessage = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "CancelConfirmMessage");
+				queryCaption = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "CancelConfirmCaption");
 			}
 
 			if (MessageBox.Show(queryMessage, queryCaption, MessageBoxButtons.YesNo) != DialogResult.Yes)
@@ -1482,9 +1482,9 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 						// ini上の使用フラグ更新
 						var section = ConfigKey.ImageSectionBase + imageInfo.ImageID.ToString();
-						Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig(
+						EsLib.WriteConfig(
 							section, ConfigKey.UseSimpleImageKey, imageInfo.UseSimpleImage, ImageInfoFile);
-						Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.WriteConfig(
+						EsLib.WriteConfig(
 							section, ConfigKey.UseDetailImageKey, imageInfo.UseDetailImage, ImageInfoFile);
 					}
 				}
@@ -1518,7 +1518,7 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				{
 					// エラー情報の消費
 					timer_UpdateEvent.Enabled = false;
-					errorTitle = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
+					errorTitle = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ErrorCaption");
 					MessageBox.Show(RotateFlipImageThreadFuncErrorMessage, errorTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
 					timer_UpdateEvent.Enabled = true;
 				}
@@ -1744,20 +1744,20 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				//--- 画像表示メニュー作成
 				// 親メニュー
 				var itemViewImage = new ToolStripMenuItem();
-				itemViewImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImage");
-				itemViewImage.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageTooltip");
+				itemViewImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImage");
+				itemViewImage.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageTooltip");
 				contextMenuStrip.Items.Add(itemViewImage);
 
 				// 通常カラーテクスチャ画像
 				var itemViewSimpleImage = new ToolStripMenuItem();
-				itemViewSimpleImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageSimple");
+				itemViewSimpleImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageSimple");
 				itemViewSimpleImage.Enabled = IsEnableViewImage(TargetImageType.SimpleTextureImage);
 				itemViewSimpleImage.Click += new EventHandler(ContextMenuStrip_ViewSimpleImage_Click);
 				itemViewImage.DropDownItems.Add(itemViewSimpleImage);
 
 				// 詳細カラーテクスチャ画像
 				var itemViewDetailImage = new ToolStripMenuItem();
-				itemViewDetailImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageDetail");
+				itemViewDetailImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuViewImageDetail");
 				itemViewDetailImage.Enabled = IsEnableViewImage(TargetImageType.DetailTextureImage);
 				itemViewDetailImage.Click += new EventHandler(ContextMenuStrip_ViewDetailImage_Click);
 				itemViewImage.DropDownItems.Add(itemViewDetailImage);
@@ -1765,31 +1765,31 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				//--- 画像編集メニュー作成
 				// 親メニュー
 				var itemEditImage = new ToolStripMenuItem();
-				itemEditImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImage");
-				itemEditImage.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageTooltip");
+				itemEditImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImage");
+				itemEditImage.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageTooltip");
 				contextMenuStrip.Items.Add(itemEditImage);
 
 				// 通常のみ使用
 				ImageEditType currentType = GetSelectImageCurrentEditType();
 				var itemEditSimpleImage = new ToolStripMenuItem();
-				itemEditSimpleImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimple");
-				itemEditSimpleImage.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleTooltip");
+				itemEditSimpleImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimple");
+				itemEditSimpleImage.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleTooltip");
 				itemEditSimpleImage.Checked = (currentType == ImageEditType.SimpleImageOnly) ? true : false;
 				itemEditSimpleImage.Click += new EventHandler(ContextMenuStrip_EditSimpleImage_Click);
 				itemEditImage.DropDownItems.Add(itemEditSimpleImage);
 
 				// 通常＋詳細を使用
 				var itemEditSimpleImageAndDetailImage = new ToolStripMenuItem();
-				itemEditSimpleImageAndDetailImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleAndDetail");
-				itemEditSimpleImageAndDetailImage.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleAndDetailTooltip");
+				itemEditSimpleImageAndDetailImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleAndDetail");
+				itemEditSimpleImageAndDetailImage.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageSimpleAndDetailTooltip");
 				itemEditSimpleImageAndDetailImage.Checked = (currentType == ImageEditType.SimpleAndDetailImage) ? true : false;
 				itemEditSimpleImageAndDetailImage.Click += new EventHandler(ContextMenuStrip_EditSimpleAndDetailImage_Click);
 				itemEditImage.DropDownItems.Add(itemEditSimpleImageAndDetailImage);
 
 				// 詳細のみ使用
 				var itemEditDetailImage = new ToolStripMenuItem();
-				itemEditDetailImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageDetail");
-				itemEditDetailImage.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageDetailTooltip");
+				itemEditDetailImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageDetail");
+				itemEditDetailImage.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuEditImageDetailTooltip");
 				itemEditDetailImage.Checked = (currentType == ImageEditType.DetailImageOnly) ? true : false;
 				itemEditDetailImage.Click += new EventHandler(ContextMenuStrip_EditDetailImage_Click);
 				itemEditImage.DropDownItems.Add(itemEditDetailImage);
@@ -1800,13 +1800,13 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 				{
 					// 親メニュー
 					var itemRotateImage = new ToolStripMenuItem();
-					itemRotateImage.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotate");
+					itemRotateImage.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotate");
 					contextMenuStrip.Items.Add(itemRotateImage);
 
 					// 親メニュー -> 右に90度回転
 					var itemRotateRight = new ToolStripMenuItem();
-					itemRotateRight.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotateRight90");
-					itemRotateRight.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotateRight90Tooltip");
+					itemRotateRight.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotateRight90");
+					itemRotateRight.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuRotateRight90Tooltip");
 					itemRotateRight.Image = Properties.Resources.btn_edit_color_rotate90;
 					itemRotateRight.Click += new EventHandler(ContextMenuStrip_RotateRight90_Click);
 					itemRotateImage.DropDownItems.Add(itemRotateRight);
@@ -1815,16 +1815,16 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 					// 親メニュー -> 左右反転
 					var itemFlipHorizontal = new ToolStripMenuItem();
-					itemFlipHorizontal.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipHorizontal");
-					itemFlipHorizontal.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipHorizontalTooltip");
+					itemFlipHorizontal.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipHorizontal");
+					itemFlipHorizontal.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipHorizontalTooltip");
 					itemFlipHorizontal.Image = Properties.Resources.btn_edit_color_flip_horizontal;
 					itemFlipHorizontal.Click += new EventHandler(ContextMenuStrip_FlipHorizontal_Click);
 					itemRotateImage.DropDownItems.Add(itemFlipHorizontal);
 
 					// 親メニュー -> 上下反転
 					var itemFlipVertical = new ToolStripMenuItem();
-					itemFlipVertical.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipVertical");
-					itemFlipVertical.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipVerticalTooltip");
+					itemFlipVertical.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipVertical");
+					itemFlipVertical.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuFlipVerticalTooltip");
 					itemFlipVertical.Image = Properties.Resources.btn_edit_color_flip_vertical;
 					itemFlipVertical.Click += new EventHandler(ContextMenuStrip_FlipVertical_Click);
 					itemRotateImage.DropDownItems.Add(itemFlipVertical);
@@ -1837,16 +1837,16 @@ namespace Jp.Co.Elysium.InfiPoints.PtCsLib
 
 			//--- 設定表示メニュー作成
 			var itemSettingVisible = new ToolStripMenuItem();
-			itemSettingVisible.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuSetting");
-			itemSettingVisible.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuSettingTooltip");
+			itemSettingVisible.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuSetting");
+			itemSettingVisible.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuSettingTooltip");
 			itemSettingVisible.Click += new EventHandler(ContextMenuStrip_Setting_Click);
 			contextMenuStrip.Items.Add(itemSettingVisible);
 
 
 			//--- リスト更新メニュー作成
 			var itemUpdateImageListThumbnail = new ToolStripMenuItem();
-			itemUpdateImageListThumbnail.Text = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuUpdateThumbnail");
-			itemUpdateImageListThumbnail.ToolTipText = Jp.Co.Elysium.InfiPoints.PtCsLib.Util.EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuUpdateThumbnailTooltip");
+			itemUpdateImageListThumbnail.Text = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuUpdateThumbnail");
+			itemUpdateImageListThumbnail.ToolTipText = EsLib.LoadString("PointCloud", "TextureImageEditDialog", "ContextMenuUpdateThumbnailTooltip");
 			itemUpdateImageListThumbnail.Click += new EventHandler(ContextMenuStrip_UpdateListViewThumbnail_Click);
 			contextMenuStrip.Items.Add(itemUpdateImageListThumbnail);
 
